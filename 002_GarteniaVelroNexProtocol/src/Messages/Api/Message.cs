@@ -1,0 +1,8 @@
+namespace Gartenia.VelroNex.Protocol.Messages.Api;
+
+public abstract class Message
+{
+    protected Message()
+    {
+    }
+}

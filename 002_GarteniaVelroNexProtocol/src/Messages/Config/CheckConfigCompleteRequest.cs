@@ -1,0 +1,9 @@
+using System.Diagnostics.CodeAnalysis;
+using Gartenia.VelroNex.Protocol.Messages.Api;
+
+namespace Gartenia.VelroNex.Protocol.Messages.Config;
+
+[ExcludeFromCodeCoverage]
+public class CheckConfigCompleteRequest : Message
+{
+}

@@ -1,0 +1,7 @@
+using Gartenia.VelroNex.Protocol.Messages.Api;
+
+namespace Gartenia.VelroNex.Protocol.Messages.Config;
+
+public class DatabaseConfigTestResponse : ResultResponse
+{
+}

@@ -1,0 +1,81 @@
+using Gartenia.VelroNex.Core.Config.Api;
+using Newtonsoft.Json;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+
+namespace Gartenia.VelroNex.WorkerService.Config;
+
+public abstract class JsonFileConfig<TConfig> : IConfigLoader, IConfigGetter, IConfigSaver, IConfigSetter where TConfig : class
+{
+    private readonly string jsonFilePath;
+    private readonly ConfigLoadingStrategy loadingStrategy;
+    protected TConfig config;
+    protected bool unsafedChanges;
+
+    public JsonFileConfig(string jsonFilePath, ConfigLoadingStrategy loadingStrategy = ConfigLoadingStrategy.Eager)
+    {
+        this.jsonFilePath = jsonFilePath;
+        this.loadingStrategy = loadingStrategy;
+        if(loadingStrategy == ConfigLoadingStrategy.Eager)
+        {
+            config = LoadConfigFromFile();
+        }
+    }
+
+    public void Load()
+    {
+        config = LoadConfigFromFile();
+        unsafedChanges = false;
+    }
+
+    public void Save()
+    {
+        var jsonCfg = JsonConvert.SerializeObject(config, Formatting.Indented);
+        File.WriteAllText(jsonFilePath, jsonCfg);
+        unsafedChanges = false;
+    }
+
+    public TKey GetConfigValue<TKey>(string configKey)
+    {
+        if(loadingStrategy == ConfigLoadingStrategy.Lazy && config == null)
+        {
+            config = LoadConfigFromFile();
+        }
+
+        var pInfo = typeof(TConfig).GetProperty(configKey);
+        if (null == pInfo)
+        {
+            throw new KeyNotFoundException($"The given key '{configKey}' was not present in the config.");
+        }
+
+        var value = pInfo.GetValue(config);
+        return (TKey)Convert.ChangeType(value, typeof(TKey));
+    }
+
+    public void SetConfigValue(string configKey, object? value)
+    {
+        var pInfo = typeof(TConfig).GetProperty(configKey);
+        if (null == pInfo)
+        {
+            throw new KeyNotFoundException($"The given key '{configKey}' was not present in the config.");
+        }
+
+        pInfo.SetValue(config, value);
+        unsafedChanges = true;
+    }
+
+    public bool HasUnsavedChanges()
+    {
+        return unsafedChanges;
+    }
+
+    #region HELPERs ------------------------------------------------------------------
+    private TConfig LoadConfigFromFile()
+    {
+        var content = System.IO.File.ReadAllText(jsonFilePath);
+        return JsonConvert.DeserializeObject<TConfig>(content);
+    }
+    #endregion -------------------------------------------------------------------------
+}

@@ -1,0 +1,179 @@
+using Gartenia.VelroNex.Protocol.Messages;
+using Gartenia.VelroNex.Protocol.Transport;
+using Gartenia.VelroNex.Protocol.Transport.Packing;
+using Gartenia.VelroNex.WorkerService.Exceptions;
+using Gartenia.VelroNex.WorkerService.MessageHandling.Api;
+using Gartenia.VelroNex.WorkerService.MessageHandling.Config;
+using Gartenia.VelroNex.WorkerService.MessageHandling.Connection;
+using Gartenia.VelroNex.WorkerService.MessageHandling.Messages.Jobs;
+using Gartenia.VelroNex.WorkerService.MessageHandling.Messages.Logs;
+using Gartenia.VelroNex.WorkerService.MessageHandling.Messages.Signaling;
+using Gartenia.Util.Events;
+using Gartenia.Util.Logging;
+using Gartenia.Util.Servicing;
+using System;
+using System.Collections.Generic;
+using System.Diagnostics.CodeAnalysis;
+using System.IO.Pipes;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace Gartenia.VelroNex.WorkerService.ConnectionHandling;
+
+[ExcludeFromCodeCoverage]
+public class ClientHandler
+{
+    private readonly PipeStreamConnection<Envelope> clientConnection;
+    private readonly Task mainTask;
+    private readonly CancellationTokenSource cts;
+    private readonly JsonEnvelopePacker<Envelope> envPacker;
+    private readonly IEventDispatcher<LogEvent>? logEventDispatcher;
+    public event ConnectionClosedHandler ConnectionClosed;
+    public event ExceptionOccuredHandler ExceptionOccured;
+
+    private readonly List<IEnvelopeHandler> handlers = new List<IEnvelopeHandler>()
+    {
+        new CheckConfigCompleteRequestHandler(),
+        new LogStatisticsRequestHandler(),
+        new RecentLogsRequestHandler(),
+        new JobStatusRequestHandler(),
+        new CurrentApplicationConfigRequestHandler(),
+        new CurrentServiceExecutionConfigRequestHandler(),
+        new ApiConfigSaveRequestHandler(),
+        new DatabaseConfigSaveRequestHandler(),
+        new ApiConfigTestRequestHandler(),
+        new DatabaseConfigTestRequestHandler(),
+        new DisconnectIndicationHandler()
+    };
+
+    public delegate void ConnectionClosedHandler(object sender, EventArgs e);
+    public delegate void ExceptionOccuredHandler(object sender, Exception ex);
+
+    public ClientHandler(NamedPipeServerStream pipeServer)
+    {
+        logEventDispatcher = ServiceResolver.ResolveOptional<IEventDispatcher<LogEvent>>();
+        envPacker = new JsonEnvelopePacker<Envelope>();
+        clientConnection = new PipeStreamConnection<Envelope>(pipeServer, envPacker);
+        cts = new CancellationTokenSource();
+        mainTask = Task.Run(() => { Run(cts.Token); }, cts.Token);
+    }
+
+    public void TerminateConnection()
+    {
+        try
+        {
+            cts.Cancel();
+            mainTask.Wait();
+        }
+        finally
+        {
+            clientConnection.Dispose();
+            RaiseConnectionClosedEvent();
+        }
+    }
+
+    private Task Run(CancellationToken token)
+    {
+        var task = Task.Run(() =>
+        {
+            var firstEnvelope = clientConnection.ReadMessage<Envelope>();
+            bool terminateConnection = false;
+            LogAs(LogLevel.Info, "Received first envelope");
+
+            try
+            {
+                EstablishConnection(firstEnvelope);
+                LogAs(LogLevel.Verbose, "Connection established");
+            }
+            catch (ConnectionRefusedException ex)
+            {
+                terminateConnection = true;
+                LogAs(LogLevel.Error, $"Connection refused. {ex.Message}");
+            }
+
+            while (!token.IsCancellationRequested && !terminateConnection)
+            {
+                try
+                {
+                    var envelope = clientConnection.ReadMessage<Envelope>();
+
+                    if (envelope == null)
+                    {
+                        LogAs(LogLevel.Warning, "Could not decode message as envelope");
+                        continue;
+                    }
+
+                    bool anyHandlerInvoked = false;
+                    foreach (var handler in handlers)
+                    {
+                        if (handler.CanHandleMessage(envelope))
+                        {
+                            anyHandlerInvoked = true;
+                            var result = handler.Handle(envelope);
+                            terminateConnection = result.TerminateConnection;
+                            if (result.ResponseEnvelope != null)
+                            {
+                                clientConnection.WriteMessage(result.ResponseEnvelope);
+                            }
+                            LogAs(LogLevel.Info, $"Handled message of type '{envelope.MessageType}'");
+                            break;
+                        }
+                    }
+
+                    if (!anyHandlerInvoked)
+                    {
+                        LogAs(LogLevel.Warning, $"Ignoring message of type '{envelope.MessageType}': No handler registered");
+                    }
+                }
+                catch(Exception ex)
+                {
+                    RaiseExceptionOccuredEvent(ex);
+                    LogAs(LogLevel.Error, $"Exception occured in client handler. {ex.Message}");
+                    break;
+                }
+            }
+
+            clientConnection.Dispose();
+            RaiseConnectionClosedEvent();
+            LogAs(LogLevel.Info, "Connection terminated");
+        }, token);
+
+        return task;
+    }
+
+    private void EstablishConnection(Envelope firstEnvelope)
+    {
+        var connectionRequestHandler = new ConnectionRequestHandler();
+
+        if (connectionRequestHandler.CanHandleMessage(firstEnvelope))
+        {
+            var result = connectionRequestHandler.Handle(firstEnvelope);
+            clientConnection.WriteMessage(result.ResponseEnvelope);
+
+            if (result.TerminateConnection)
+            {
+                throw new ConnectionRefusedException("Client and Service version mismatch");
+            }
+        }
+        else
+        {
+            throw new ConnectionRefusedException("First envelope did not contain connection request message");
+        }
+    }
+
+    private void RaiseConnectionClosedEvent()
+    {
+        ConnectionClosed?.Invoke(this, EventArgs.Empty);
+    }
+
+    private void RaiseExceptionOccuredEvent(Exception ex)
+    {
+        ExceptionOccured?.Invoke(this, ex);
+    }
+
+    private void LogAs(LogLevel level, string message)
+    {
+        var logEvent = Log.From(GetType()).As(level).Concerning("Client handler").Stating(message).Raise();
+        logEventDispatcher?.Signal(logEvent);
+    }
+}

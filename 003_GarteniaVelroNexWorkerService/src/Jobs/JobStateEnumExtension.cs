@@ -1,0 +1,17 @@
+namespace Gartenia.VelroNex.WorkerService.Jobs;
+
+public static class JobStateEnumExtension
+{
+    /// <summary>
+    /// Interrupted and Running map directly; Idle and any other state map to IDLE.
+    /// </summary>
+    public static Protocol.Messages.Jobs.JobState ToProtocolJobState(this JobState jobState)
+    {
+        return jobState switch
+        {
+            JobState.Running => Protocol.Messages.Jobs.JobState.RUNNING,
+            JobState.Interrupted => Protocol.Messages.Jobs.JobState.INTERRUPTED,
+            _ => Protocol.Messages.Jobs.JobState.IDLE
+        };
+    }
+}

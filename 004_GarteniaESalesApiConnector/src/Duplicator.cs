@@ -1,0 +1,8 @@
+namespace Gartenia.ESales.ApiConnector;
+
+/// <summary>
+/// Has no members.
+/// </summary>
+internal class Duplicator
+{
+}
