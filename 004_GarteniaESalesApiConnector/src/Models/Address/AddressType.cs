@@ -8,6 +8,8 @@ namespace Gartenia.ESales.ApiConnector.Models.Address
         [StringValue("basedata")]
         Basedata,
         [StringValue("delivery")]
-        Delivery
+        Delivery,
+        [StringValue("billing")]
+        Billing
     }
 }

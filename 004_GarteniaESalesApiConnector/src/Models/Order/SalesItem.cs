@@ -1,6 +1,5 @@
 using System;
 using Gartenia.ESales.ApiConnector.Models.Catalog;
-using Gartenia.ESales.ApiConnector.Models.Property;
 using Gartenia.ESales.ApiConnector.Protocols.Json;
 using Gartenia.ESales.ApiConnector.Protocols.Json.Order;
 using Newtonsoft.Json;

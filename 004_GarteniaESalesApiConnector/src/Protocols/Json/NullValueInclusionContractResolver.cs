@@ -13,7 +13,7 @@ public class NullValueInclusionContractResolver : DefaultContractResolver
 {
     private string[] propertyNamesToIncludeWhenNull;
 
-    public NullValueInclusionContractResolver(string[] propertyNamesToIncludeWhenNull)
+    public NullValueInclusionContractResolver(params string[] propertyNamesToIncludeWhenNull)
     {
         this.propertyNamesToIncludeWhenNull = propertyNamesToIncludeWhenNull;
     }

@@ -1,0 +1,4 @@
+namespace Gartenia.Util.ProgressReporting.DelegateArgs
+{
+	public delegate void ActivityNameChangedHandler(object sender, ActivityNameChangedEventArgs e);
+}

@@ -1,0 +1,4 @@
+namespace Gartenia.Util.ProgressReporting.DelegateArgs
+{
+	public delegate void StepCountChangedHandler(object sender, StepCountChangedEventArgs e);
+}
