@@ -53,7 +53,7 @@ namespace Gartenia.VelroNex.Core.ESales
                 } /* LogInfo */
 
                 // A null response logs nothing here; HandleErrors reports it.
-                response?.Messages.Where(m => m.Type is MessageType.info).ToList().ForEach(LogInfo);
+                response?.Messages.Where(m => m.Type is MessageType.Info).ToList().ForEach(LogInfo);
             } /* LogInfos */
 
             private void HandleErrors(ApiResponse response)
@@ -65,7 +65,7 @@ namespace Gartenia.VelroNex.Core.ESales
                     errors.Add(new ConnectorException("Received no response"));
                 else
                     if (!response.IsSuccessResponse())
-                        response.Messages.Where(m => m.Type is not MessageType.success).
+                        response.Messages.Where(m => m.Type is not MessageType.Success).
                             ToList().ForEach((message) => errors.Add(new ConnectorException(message.Text ?? "undefined")));
 
                 // All errors are collected and thrown together, so the caller sees every message

@@ -138,7 +138,7 @@ public class OrderApiConnector(GarteniaESalesApiConnector eSalesApiConnector)
         {
             // Every product that is not a bulk good is sent as a waste type; the cast through
             // object compiles for any type but fails at run time if the object is neither.
-            if (((Item)localOrder.Product!).Type != ItemType.BULKGOOD)
+            if (((Item)localOrder.Product!).Type != ItemType.Bulkgood)
             {
                 var wastetypePatchResponse = await this.eSalesApiConnector.Order.PatchProduct(
                     order: remoteOrder,

@@ -62,7 +62,7 @@ namespace Gartenia.VelroNex.Core.Service
 		public void TransmitAllAddresses(CancellationToken? cancellationToken = null, IProgressReporter progressReporter = null)
 		{
 			// Taken before the addresses are loaded and passed to every Store call as
-			// overwriteAsOfDateTime, so all addresses of one run share the same reference time.
+			// setLastExportTo, so all addresses of one run share the same reference time.
 			this.transmissionExecutionDateTime = DateTime.Now;
 			// Selects only delivery addresses of portal customers (PortalJN = 'J') that were never
 			// sent or were changed after the last transmission.
@@ -195,7 +195,7 @@ namespace Gartenia.VelroNex.Core.Service
 				DeliveryAddress partialModel = await TaskBatchExecuter.RetryOnExceptionAsync<DeliveryAddress, RecoverableEndpointException>(5, () => { return this.mConnector.Update(address, new JsonSerializationBehavior { ContractResolver = new NullValueInclusionContractResolver("ErpId") }); }, TaskBatchExecuter.DefaultDelayPerAttempt);
 				// Only the model returned by the portal is stored, using the run's shared
 				// reference time.
-				mRepository.Store(referenceModel: partialModel, overwriteAsOfDateTime: this.transmissionExecutionDateTime);
+				mRepository.Store(entity: partialModel, setLastExportTo: this.transmissionExecutionDateTime);
 				var successMessage = Log.From(GetType()).As(LogLevel.INFO).Concerning("Adressdatenabgleich").Stating($"Der Lieferort mit der Bezeichnung '{address.Name}' wurde im Portal aktualisiert.").With("Talvalix ID", address.ErpId).With("Portal ID", address.Id).Raise();
 				this.logEventDispatcher?.Signal(successMessage);
 			}
@@ -220,7 +220,7 @@ namespace Gartenia.VelroNex.Core.Service
 				if (createdESalesAddress?.Id == null)
 					throw new ServiceException("Keine ID vom Portal zurückgemeldet");
 
-				mRepository.Store(referenceModel: createdESalesAddress, overwriteAsOfDateTime: this.transmissionExecutionDateTime);
+				mRepository.Store(entity: createdESalesAddress, setLastExportTo: this.transmissionExecutionDateTime);
                 
 				var successMessage = Log.From(GetType()).As(LogLevel.INFO).Concerning("Adressdatenabgleich").Stating($"Der Lieferort mit der Bezeichnung '{address.Name}' wurde erfolgreich an das Portal übertragen.").With("Talvalix ID", address.ErpId).With("Portal ID", createdESalesAddress.Id).Raise();
 				this.logEventDispatcher?.Signal(successMessage);

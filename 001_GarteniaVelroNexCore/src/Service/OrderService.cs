@@ -325,7 +325,7 @@ public class OrderService : IOrderService
 
     private static bool ExistingOrderRequestMustBeRemoved(Order eSalesOrderStub, Order? existingOrderRequest)
     {
-        return eSalesOrderStub.GetLatestHistoryStatus()?.Code == StatusCode.DELETED &&
+        return eSalesOrderStub.GetLatestHistoryStatus()?.Code == StatusCode.Deleted &&
                existingOrderRequest != null &&
                string.IsNullOrEmpty(existingOrderRequest.ErpId);
     }
@@ -333,9 +333,9 @@ public class OrderService : IOrderService
     private static bool CanBeImportedAsNewOrderRequest(Order eSalesOrderStub, Order? existingOrderRequest)
     {
         return (eSalesOrderStub.GetLatestHistoryStatus() == null ||
-                eSalesOrderStub.GetLatestHistoryStatus()?.Code != StatusCode.DELETED) &&
+                eSalesOrderStub.GetLatestHistoryStatus()?.Code != StatusCode.Deleted) &&
                (eSalesOrderStub.GetLatestHistoryStatus() == null ||
-                eSalesOrderStub.GetLatestHistoryStatus()?.Code != StatusCode.ERROR) &&
+                eSalesOrderStub.GetLatestHistoryStatus()?.Code != StatusCode.Error) &&
                existingOrderRequest == null;
     }
 
@@ -384,9 +384,9 @@ public class OrderService : IOrderService
         var error = "Der Auftrag konnte nicht in Talvalix angelegt werden. " + errorMsg;
         try
         {
-            await orderConnector.SetOrderStatus(orderId, StatusCode.ERROR, error,
+            await orderConnector.SetOrderStatus(orderId, StatusCode.Error, error,
                 [
-                    NotificationUserGroup.SALES
+                    NotificationUserGroup.Sales
                 ]
             );
         }

@@ -5,6 +5,7 @@ using System.Linq;
 using Gartenia.VelroNex.Core.Talvalix.Api;
 using Gartenia.VelroNex.Core.Talvalix.Database;
 using Odbc = Gartenia.VelroNex.Core.Talvalix.Database.Odbc;
+using ResultValidator = Gartenia.VelroNex.Core.Talvalix.Database.ResultValidator;
 using Gartenia.ESales.ApiConnector.Models.Order;
 using Gartenia.Util.Events;
 using Gartenia.Util.Logging;

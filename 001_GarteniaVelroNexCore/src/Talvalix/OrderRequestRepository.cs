@@ -14,6 +14,7 @@ using Gartenia.ESales.ApiConnector.Models.Order;
 using Gartenia.VelroNex.Core.Talvalix.Database.Odbc;
 using Gartenia.VelroNex.Core.Talvalix.Database.Model;
 using ESalesOrder = Gartenia.ESales.ApiConnector.Models.Order.Order;
+using Container = Gartenia.ESales.ApiConnector.Models.Order.Container;
 
 namespace Gartenia.VelroNex.Core.Talvalix
 {

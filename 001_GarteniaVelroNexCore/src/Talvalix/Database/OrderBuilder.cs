@@ -3,6 +3,10 @@ using Gartenia.VelroNex.Core.Talvalix.Api;
 using Gartenia.VelroNex.Core.Talvalix.Database.Model;
 using Gartenia.ESales.ApiConnector.Models.Catalog;
 using Gartenia.ESales.ApiConnector.Models.Order;
+using Container = Gartenia.ESales.ApiConnector.Models.Order.Container;
+using OrderType = Gartenia.ESales.ApiConnector.Models.Order.OrderType;
+using Bulkgood = Gartenia.ESales.ApiConnector.Models.Order.Bulkgood;
+using Wastetype = Gartenia.ESales.ApiConnector.Models.Order.Wastetype;
 
 namespace Gartenia.VelroNex.Core.Talvalix.Database;
 

@@ -56,8 +56,8 @@ public class ProductBuilder : ResultBuilder<Gartenia.ESales.ApiConnector.Models.
     /// </exception>
     public Gartenia.ESales.ApiConnector.Models.Catalog.Product Build(IDataReader reader)
         => this.DetectProductType(reader) switch {
-            ItemType.bulkgood => this.BuildBulkgood(reader),
-            ItemType.wastetype => this.BuildWastetype(reader),
+            ItemType.Bulkgood => this.BuildBulkgood(reader),
+            ItemType.Wastetype => this.BuildWastetype(reader),
             _ => throw new Gartenia.VelroNex.Core.Talvalix.Database.ResultValidationException(
                 message: $"Der Produkttyp für die Sorte mit der Sortennummer '{this.GetString(reader, "Sorte.SrtNr")}' konnte nicht ermittelt werden.",
                 hint: "Markieren Sie die Sorte entsprechend zur Beseitigung oder Verwertung und hinterlegen Sie eine gültige AVV-Nummer, sofern es sich um eine Abfallfraktion handelt."
@@ -140,8 +140,8 @@ public class ProductBuilder : ResultBuilder<Gartenia.ESales.ApiConnector.Models.
     /// <returns>Detected product type; otherwise 'null'.</returns>
     private ItemType? DetectProductType(IDataReader reader)
         => this.IsWastetype(reader) ?
-            ItemType.wastetype :
-            this.IsBulkgood(reader) ? ItemType.bulkgood : null;
+            ItemType.Wastetype :
+            this.IsBulkgood(reader) ? ItemType.Bulkgood : null;
 
     /// <summary>
     ///     Detects for wastetype on database <paramref name="reader"/> values.

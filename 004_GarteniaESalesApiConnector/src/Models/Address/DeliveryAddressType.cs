@@ -10,4 +10,6 @@ public enum DeliveryAddressType
     /// </summary>
     Public,
     Private,
+    CONTAINER_WITH_PARKING_POSITION,
+    CURB_SIDE_CONTAINER,
 }

@@ -34,5 +34,19 @@ public enum BulkgoodCategory
     TradingGoods,
 
     [StringValue("miscellaneous")]
-    Miscellaneous
+    Miscellaneous,
+    [StringValue("hardwaste")]
+    Hardwaste,
+
+    [StringValue("recycling")]
+    Recycling,
+
+    [StringValue("biowaste")]
+    Biowaste,
+
+    [StringValue("excavation")]
+    Excavation,
+
+    [StringValue("general")]
+    General
 }

@@ -36,5 +36,52 @@ public enum OrderTypeCode
     Loading,
 
     [StringValue("delivery")]
-    Delivery
+    Delivery,
+    [StringValue("disposalorderregular")]
+    DisposalOrderRegular,
+
+    [StringValue("disposalorderspecial")]
+    DisposalOrderSpecial,
+
+    [StringValue("disposalorderselfsupplier")]
+    DisposalOrderSelfSupplier,
+
+    [StringValue("disposalorderdisplacement")]
+    DisposalOrderDisplacement,
+
+    [StringValue("removalorderregular")]
+    RemovalOrderRegular,
+
+    [StringValue("removalorderspecial")]
+    RemovalOrderSpecial,
+
+    [StringValue("removalorderdisplacement")]
+    RemovalOrderDisplacement,
+
+    [StringValue("other")]
+    Other,
+
+    [StringValue("containerexchange")]
+    ContainerExchange,
+
+    [StringValue("fullcontainercollection")]
+    FullContainerCollection,
+
+    [StringValue("fullcontainerwastecollection")]
+    FullContainerWasteCollection,
+
+    [StringValue("emptycontainerdelivery")]
+    EmptyContainerDelivery,
+
+    [StringValue("fullcontainercollectionandemptycontainerdelivery")]
+    FullContainerCollectionAndEmptyContainerDelivery,
+
+    [StringValue("authoritydelivery")]
+    AuthorityDelivery,
+
+    [StringValue("authoritypickup")]
+    AuthorityPickup,
+
+    [StringValue("fullcontainercleaning")]
+    FullContainerCleaning
 }

@@ -13,4 +13,7 @@ public enum CustomerGroup
 
     [StringValue("client")]
     Client,
+
+    [StringValue("undefined")]
+    Undefined,
 }

@@ -13,6 +13,8 @@ namespace Gartenia.ESales.ApiConnector.Models.Notification
         [StringValue("client")]
         Client,
         [StringValue("customer")]
-        Customer
+        Customer,
+        [StringValue("sales")]
+        Sales
     }
 }

@@ -9,6 +9,10 @@ namespace Gartenia.ESales.ApiConnector.Models.Order
         [StringValue("disposal")]
         Disposal,
         [StringValue("delivery")]
-        Delivery
+        Delivery,
+        [StringValue("waste_collection")]
+        WasteCollection,
+        [StringValue("pickup")]
+        Pickup
     }
 }

@@ -28,6 +28,22 @@ namespace Gartenia.ESales.ApiConnector.Models.Order
         [StringValue("internal")]
         Internal,
         [StringValue("error")]
-        Error
+        Error,
+        [StringValue("executed")]
+        Executed,
+        [StringValue("accepted")]
+        Accepted,
+        [StringValue("declined")]
+        Declined,
+        [StringValue("deleted")]
+        Deleted,
+        [StringValue("request")]
+        Request,
+        [StringValue("rejected")]
+        Rejected,
+        [StringValue("reopened")]
+        Reopened,
+        [StringValue("order_placed")]
+        OrderPlaced
     }
 }

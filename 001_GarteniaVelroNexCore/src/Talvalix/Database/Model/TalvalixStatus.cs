@@ -44,7 +44,7 @@ public class TalvalixStatus
             CVgStatus.A => StatusCode.Request,
             CVgStatus.B => StatusCode.Rejected,
             CVgStatus.I => StatusCode.Reopened,
-            CVgStatus.S => StatusCode.Cancelled,
+            CVgStatus.S => StatusCode.Canceled,
             _ => throw new TalvalixException($"Der Auftragsstatus mit dem Kürzel '{code}' wird vom Portal nicht unterstützt"),
         };
     }
@@ -59,7 +59,7 @@ public class TalvalixStatus
             StatusCode.Deleted => CVgStatus.E.ToString(),
             StatusCode.Request => CVgStatus.A.ToString(),
             StatusCode.Rejected => CVgStatus.B.ToString(),
-            StatusCode.Cancelled => CVgStatus.S.ToString(),
+            StatusCode.Canceled => CVgStatus.S.ToString(),
             _ => throw new TalvalixException($"Der Auftragsstatus '{code}' wird von Talvalix nicht unterstützt"),
         };
     }

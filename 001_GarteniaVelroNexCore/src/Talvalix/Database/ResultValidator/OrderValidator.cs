@@ -83,7 +83,7 @@ public class OrderValidator : IResultValidator<Order>
     private static void ValidateProductId(Order order)
     {
         // A product is required only for pickup orders; other service types may have no product.
-        if (order.ServiceType is OrderServiceType.pickup && order.Product?.Id is null or < 1)
+        if (order.ServiceType is OrderServiceType.Pickup && order.Product?.Id is null or < 1)
         {
             throw new ResultValidationException(
                 message: $"Für den Auftrag mit der Lieferscheinnummer '{order.ErpId}' konnte kein referenziertes Material im Portal gefunden werden.",

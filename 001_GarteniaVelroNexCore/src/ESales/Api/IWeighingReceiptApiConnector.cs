@@ -1,0 +1,8 @@
+using Gartenia.ESales.ApiConnector.Models.DisposalVerification;
+
+namespace Gartenia.VelroNex.Core.ESales.Api;
+
+public interface IWeighingReceiptApiConnector : IApiConnector<WeighingReceipt>
+{
+    Task<WeighingReceipt> Get(int id);
+}

@@ -1,0 +1,7 @@
+using Gartenia.ESales.ApiConnector.Models.DisposalVerification;
+
+namespace Gartenia.VelroNex.Core.Talvalix.Api;
+
+public interface IWeighingReceiptRepository : IRepository<WeighingReceipt>
+{
+}
