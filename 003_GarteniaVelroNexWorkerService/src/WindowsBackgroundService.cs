@@ -38,6 +38,8 @@ using Microsoft.Extensions.Hosting;
 using Newtonsoft.Json;
 using CatalogContainer = Gartenia.ESales.ApiConnector.Models.Catalog.Container;
 using ResourceContainer = Gartenia.ESales.ApiConnector.Models.Resource.Container;
+using OrderType = Gartenia.ESales.ApiConnector.Models.Catalog.OrderType;
+using DeliveryAddress = Gartenia.ESales.ApiConnector.Models.Address.DeliveryAddress;
 
 namespace Gartenia.VelroNex.WorkerService;
 

@@ -66,10 +66,10 @@ public class ServiceConfig : IServiceConfig
              * Sollte keine Antwort möglich sein werden beide Configwerte auf false gesetzt da in diesem Fall davon ausgegangen
              * werden kann dass der Server nicht erreichbar ist und die Laufzeit sonst unnötig verlängert wird.
              */
-            SetConfigValue(nameof(IExecutionConfig.ExecuteJobs), false);
+            SetConfigValue(nameof(ServiceExecutionConfig.ExecuteJobs), false);
             // SetConfigValue marks these entries as changed, so a later OnlyChanged save writes
             // the forced "False" back as "0" to the remote side.
-            SetConfigValue(nameof(IExecutionConfig.ExecuteBaseDataJobWithNextCycle), false);
+            SetConfigValue(nameof(ServiceExecutionConfig.ExecuteBaseDataJobWithNextCycle), false);
         }
     }
 
@@ -176,8 +176,8 @@ public class ServiceConfig : IServiceConfig
         // share one remote path and differ by remote key.
         executionConfig =
         [
-            new("talvalix/transfer/dataTransmission", "transmitData", nameof(IExecutionConfig.ExecuteJobs)),
-            new("talvalix/transfer/dataTransmission", "transmitBaseData", nameof(IExecutionConfig.ExecuteBaseDataJobWithNextCycle))
+            new("talvalix/transfer/dataTransmission", "transmitData", nameof(ServiceExecutionConfig.ExecuteJobs)),
+            new("talvalix/transfer/dataTransmission", "transmitBaseData", nameof(ServiceExecutionConfig.ExecuteBaseDataJobWithNextCycle))
         ];
     }
 }

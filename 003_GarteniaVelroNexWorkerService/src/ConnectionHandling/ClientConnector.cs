@@ -16,7 +16,6 @@ using Gartenia.Util.Logging;
 using Gartenia.Util.Servicing;
 using System.Diagnostics.CodeAnalysis;
 using Gartenia.VelroNex.WorkerService.MessageHandling.Messages.Jobs;
-using Gartenia.VelroNex.WorkerService.MessageHandling.Config.Api;
 using Gartenia.VelroNex.WorkerService.MessageHandling.Messages.Signaling;
 
 
@@ -26,7 +25,8 @@ namespace Gartenia.VelroNex.WorkerService.ConnectionHandling;
 public class ClientConnector
 {
     private const string PIPE_NAME = "Gartenia.VelroNex.Svc.NamedPipe";
-    private readonly IEventDispatcher<LogEvent>? logEventDispatcher;
+    // Looked up on each use: the connector is built before the service registers the dispatcher.
+    private IEventDispatcher<LogEvent>? logEventDispatcher => ServiceResolver.ResolveOptional<IEventDispatcher<LogEvent>>();
     private readonly object lockObj;
     private readonly List<ClientHandler> connectedClients;
     private NamedPipeServerStream pipeServer;
@@ -34,7 +34,6 @@ public class ClientConnector
 
     public ClientConnector()
     {
-        logEventDispatcher = ServiceResolver.ResolveOptional<IEventDispatcher<LogEvent>>();
         connectedClients = new List<ClientHandler>();
         lockObj = new object();
     }
@@ -83,7 +82,8 @@ public class ClientConnector
                     PIPE_NAME,
                     PipeDirection.InOut,
                     NamedPipeServerStream.MaxAllowedServerInstances,
-                    PipeTransmissionMode.Message,
+                    // Other systems have no message mode; there each message is framed by its length.
+                    OperatingSystem.IsWindows() ? PipeTransmissionMode.Message : PipeTransmissionMode.Byte,
                     PipeOptions.Asynchronous);
 
                 await pipeServer.WaitForConnectionAsync(stoppingToken);

@@ -53,7 +53,9 @@ public class ClientHandler
     {
         logEventDispatcher = ServiceResolver.ResolveOptional<IEventDispatcher<LogEvent>>();
         envPacker = new JsonEnvelopePacker<Envelope>();
-        clientConnection = new PipeStreamConnection<Envelope>(pipeServer, envPacker);
+        clientConnection = OperatingSystem.IsWindows()
+            ? new PipeStreamConnection<Envelope>(pipeServer, envPacker)
+            : new FramedPipeStreamConnection<Envelope>(pipeServer, envPacker);
         cts = new CancellationTokenSource();
         mainTask = Task.Run(() => { Run(cts.Token); }, cts.Token);
     }

@@ -2,7 +2,6 @@ using System.Data;
 using Gartenia.VelroNex.Core.Config.Api;
 using Gartenia.VelroNex.Core.Talvalix.Api;
 using Gartenia.VelroNex.Core.Talvalix.Database.Odbc;
-using Gartenia.VelroNex.Core.ESales.Adapter.Catalog;
 using Gartenia.ESales.ApiConnector;
 using Gartenia.Util.ProgressReporting;
 using Gartenia.VelroNex.Core.ESales.Api;

@@ -9,9 +9,9 @@ public static class JobStateEnumExtension
     {
         return jobState switch
         {
-            JobState.Running => Protocol.Messages.Jobs.JobState.RUNNING,
-            JobState.Interrupted => Protocol.Messages.Jobs.JobState.INTERRUPTED,
-            _ => Protocol.Messages.Jobs.JobState.IDLE
+            JobState.Running => Protocol.Messages.Jobs.JobState.Running,
+            JobState.Interrupted => Protocol.Messages.Jobs.JobState.Interrupted,
+            _ => Protocol.Messages.Jobs.JobState.Idle
         };
     }
 }

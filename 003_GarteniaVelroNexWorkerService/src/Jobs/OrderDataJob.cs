@@ -9,9 +9,6 @@ using Gartenia.VelroNex.Core.ESales.Api;
 using Gartenia.VelroNex.Core.Service.Api;
 using Gartenia.VelroNex.WorkerService.Exceptions;
 using Gartenia.VelroNex.WorkerService.Config;
-using Gartenia.Util.ErrorHandling;
-using Gartenia.Util.ProgressReporting.Advancing.SingleStep;
-using Gartenia.Util.ProgressReporting.Advancing.PercentageBased;
 
 namespace Gartenia.VelroNex.WorkerService.Jobs;
 

@@ -13,7 +13,7 @@ public class LogEventCollector: ILogEventCollector
     private readonly object lockObj = new();
 
     /// <summary>
-    /// RemoveBeforeAdd prunes old events before each insert. RemoveAfterAdd prunes afterwards,
+    /// RemoveBeforeAdd prunes old events before each insert. AddBeforeRemove prunes afterwards,
     /// which also drops an incoming event that is already older than the threshold.
     /// </summary>
     public LogEventCollector(TimeSpan keepingThreshold, LogEventCollectorHouseKeepingPolicy houseKeepingPolicy = LogEventCollectorHouseKeepingPolicy.RemoveBeforeAdd)
@@ -36,7 +36,7 @@ public class LogEventCollector: ILogEventCollector
 
             this.logEventCollection.Add(evnt);
 
-            if (houseKeepingPolicy == LogEventCollectorHouseKeepingPolicy.RemoveAfterAdd)
+            if (houseKeepingPolicy == LogEventCollectorHouseKeepingPolicy.AddBeforeRemove)
             {
                 this.logEventCollection.RemoveAll(OlderThanThreshold);
             }

@@ -35,5 +35,6 @@ public abstract class ResultResponse : Message
 public enum RequestResultType
 {
     Success,
-    Failure
+    Failure,
+    NotReady
 }

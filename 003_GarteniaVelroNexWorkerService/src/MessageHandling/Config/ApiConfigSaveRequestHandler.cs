@@ -1,5 +1,6 @@
 using Gartenia.VelroNex.Core.Config.Api;
 using Gartenia.VelroNex.Protocol.Messages;
+using Gartenia.VelroNex.Protocol.Messages.Api;
 using Gartenia.VelroNex.Protocol.Messages.Config;
 using Gartenia.VelroNex.Protocol.Transport.Packing;
 using Gartenia.VelroNex.WorkerService.Config.Api;

@@ -27,7 +27,7 @@ public class ApiConfigTestRequestHandler: IEnvelopeHandler
         var configResponse = TestConfigFromRequest(envelope);
         
         var responseMessage = messagePacker.Pack(configResponse);
-        var responseEnvelope = Envelope.WithMessage(responseMessage);
+        var responseEnvelope = Envelope.WithMessage<ApiConfigTestResponse>(responseMessage);
         return new EnvelopeHandlingResult().Containing(responseEnvelope);
     }
 

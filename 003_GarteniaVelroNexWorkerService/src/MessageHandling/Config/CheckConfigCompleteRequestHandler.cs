@@ -37,7 +37,7 @@ public class CheckConfigCompleteRequestHandler: IEnvelopeHandler
         };
 
         var responseMessage = messagePacker.Pack(responseEnvelope);
-        var responseEnvelopeResult = Envelope.WithMessage(responseMessage);
+        var responseEnvelopeResult = Envelope.WithMessage<CheckConfigCompleteResponse>(responseMessage);
 
         return new EnvelopeHandlingResult().Containing(responseEnvelopeResult);
     }

@@ -45,7 +45,7 @@ public class CurrentApplicationConfigRequestHandler : IEnvelopeHandler
         };
 
         var responseEnvelope = messagePacker.Pack(responseMessage);
-        var envelopeResponse = Envelope.WithMessage(responseEnvelope);
+        var envelopeResponse = Envelope.WithMessage<CurrentApplicationConfigResponse>(responseEnvelope);
         return new EnvelopeHandlingResult().Containing(envelopeResponse);
     }
 

@@ -31,7 +31,7 @@ public class CurrentServiceExecutionConfigRequestHandler : IEnvelopeHandler
         };
 
         var responseEnvelope = messagePacker.Pack(responseMessage);
-        var envelopeResponse = Envelope.WithMessage(responseEnvelope);
+        var envelopeResponse = Envelope.WithMessage<CurrentServiceExecutionConfigResponse>(responseEnvelope);
         return new EnvelopeHandlingResult().Containing(envelopeResponse);
     }
 }

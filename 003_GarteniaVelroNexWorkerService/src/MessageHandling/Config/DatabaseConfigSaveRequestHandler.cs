@@ -38,7 +38,7 @@ public class DatabaseConfigSaveRequestHandler: IEnvelopeHandler
         }
 
         var responseMessage = messagePacker.Pack(configResponse);
-        var responseEnvelope = Envelope.WithMessage(responseMessage);
+        var responseEnvelope = Envelope.WithMessage<ConfigSaveResponse>(responseMessage);
         return new EnvelopeHandlingResult().Containing(responseEnvelope);
     }
 

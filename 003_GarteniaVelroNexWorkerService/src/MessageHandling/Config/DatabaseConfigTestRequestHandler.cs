@@ -27,7 +27,7 @@ public class DatabaseConfigTestRequestHandler: IEnvelopeHandler
         var configResponse = TestConfigFromRequest(envelope);
         
         var responseMessage = messagePacker.Pack(configResponse);
-        var responseEnvelope = Envelope.WithMessage(responseMessage);
+        var responseEnvelope = Envelope.WithMessage<DatabaseConfigTestResponse>(responseMessage);
         return new EnvelopeHandlingResult().Containing(responseEnvelope);
     }
 

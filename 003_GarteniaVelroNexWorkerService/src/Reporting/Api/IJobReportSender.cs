@@ -1,4 +1,3 @@
-using Gartenia.VelroNex.WorkerService.Jobs.Api;
 using Gartenia.Util.Logging;
 
 namespace Gartenia.VelroNex.WorkerService.Reporting.Api;
