@@ -6,10 +6,17 @@ namespace Gartenia.VelroNex.Tests.WorkerService;
 
 /// <summary>
 /// The service as the program joins it: its registrations (made by WindowsBackgroundService) and
-/// its pipe listener, without the job loop, so each test runs the jobs it needs itself.
+/// its pipe listener, without the job loop, so each test runs the jobs it needs itself. Its
+/// settings point at the two stand-ins (stubs/talvalix, stubs/esales), which must be running.
 /// </summary>
 public sealed class ServiceFixture : IDisposable
 {
+    public static readonly string ApiBaseUrl = Environment.GetEnvironmentVariable("ESALES_URL") ?? "http://127.0.0.1:5080/";
+
+    public static readonly string ApiToken = Environment.GetEnvironmentVariable("ESALES_TOKEN") ?? "standin-token";
+
+    public static readonly string DataSourceName = Environment.GetEnvironmentVariable("TALVALIX_DSN") ?? "talvalix";
+
     private readonly CancellationTokenSource stop = new();
 
     public ClientConnector Connector { get; } = new();
@@ -17,7 +24,10 @@ public sealed class ServiceFixture : IDisposable
     public ServiceFixture()
     {
         Directory.CreateDirectory(Path.GetDirectoryName(ConfigFileHelper.GetAppSettingsFilePath())!);
-        ConfigFileHelper.MakeSureAppSettingsFileExists();
+        File.WriteAllText(ConfigFileHelper.GetAppSettingsFilePath(), $$"""
+            { "ApiBaseUrl": "{{ApiBaseUrl}}", "ApiToken": "{{ApiToken}}", "DbDataSourceName": "{{DataSourceName}}", "DbUsername": "talvalix",
+              "DbPassword": "talvalix", "DbDatabaseName": "dba", "DbPrincipalName": "dba" }
+            """);
         _ = new WindowsBackgroundService(Connector);
         Connector.StartListeningAsync(stop.Token);
     }
