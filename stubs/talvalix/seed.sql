@@ -22,7 +22,7 @@
 --     Anzahl 0 (picked up, not sent).
 --   Weighing receipts Wgs: '900001' for order 500002 (3.42 t of 1002, plant A1, sent once the order, customer, product
 --     and unit are linked); '900002' Status 'O' (open, not sent).
---   ExtId (portal links) starts empty: the jobs fill it.
+--   ExtId (portal links): only customer '10001', linked to portal customer 1 by an earlier run; the jobs fill the rest.
 
 INSERT INTO dba.EinhDef (Einh, Bez, AvalID) VALUES
   ('t',   'Tonne',      't'),
@@ -109,3 +109,5 @@ INSERT INTO dba.AnlgSorte (AnlgNr, SrtNr, Verfahren) VALUES
 INSERT INTO dba.Wgs (WgsId, WgsNr, LfsNr, KndNr, LOrtId, SrtNr, SrtEinh, AnlgNr, Wnetto, Datum, Zeit, WgArt, Status, LastAnPortal, UpdDatum) VALUES
   (1, '900001', '500002', '10001', 2, '1002', 't', 'A1', 3.420, CURDATE() - INTERVAL 1 DAY, '10:15:00', 'E', 'F', NULL, NOW()),
   (2, '900002', '500002', '10001', 2, '1002', 't', 'A1', 0.780, CURDATE(),                  '08:05:00', 'E', 'O', NULL, NOW());
+
+INSERT INTO dba.ExtId (TableName, IntId, ExtId, ExtBez) VALUES ('Kunde', '10001', '1', 'ESALES.Customer');

@@ -176,7 +176,8 @@ namespace Gartenia.VelroNex.Core.Talvalix
 		{
 			try
 			{
-				CustomerBuilder aggregator = new CustomerBuilder();
+				// The rows hold only the portal id, so the builder reads just that column.
+				CustomerBuilder aggregator = new CustomerBuilder(["ExtId.ExtId"]);
 				CommandBuilder commandBuilder = CommandBuilder.CreateWithQuery($"SELECT ExtId FROM {principalCode}.Kunde RIGHT JOIN {principalCode}.ExtId ON Kunde.KndNr = ExtId.IntId WHERE ExtId.ExtBez = 'ESALES.Customer' AND (KndNr IS NULL OR PortalJN = 'N')", connection);
 				return databaseAdapter.Read(commandBuilder.Command, aggregator);
 			}

@@ -204,8 +204,7 @@ public class UnitRepository : IUnitRepository
     [System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverage(Justification = "DataReader.GetInt32 and DataReader.GetString are extension methods and therefore not mockable")]
     public List<Unit> GetAbandonedESalesReferences()
     {
-        var unitBuilder = new UnitBuilder();
-
+        var abandonedReferences = new List<Unit>();
         // Each short code is quoted as an SQL literal with quotes doubled. An empty unit list
         // produces "NOT IN ()".
         var idList = GetAll().Select(u => "'" + u.Short?.Replace("'", "''") + "'").ToList();
@@ -214,8 +213,18 @@ public class UnitRepository : IUnitRepository
         var commandBuilder =
             CommandBuilder.CreateWithQuery($"SELECT IntId, ExtId FROM {principalCode}.ExtId " +
                                            $"WHERE TableName = 'EinhDef' AND ExtBez = 'ESALES.Unit' AND IntId NOT IN ({ids});", connection);
-        // These rows contain only IntId and ExtId, but they are mapped with the UnitBuilder built
-        // for the joined unit query.
-        return _unitAdapter.Read(commandBuilder.Command, unitBuilder);
+        // The rows hold only IntId and ExtId, so they are mapped by hand.
+        var reader = commandBuilder.Command.ExecuteReader();
+
+        while (reader.Read())
+        {
+            abandonedReferences.Add(new Unit
+            {
+                Id = reader.GetInt32("ExtId"),
+                Short = reader.GetString("IntId")
+            });
+        }
+
+        return abandonedReferences;
     }
 }
