@@ -1,0 +1,77 @@
+using Gartenia.Util.Events;
+using Gartenia.Util.Logging;
+using Gartenia.Util.Servicing;
+using Gartenia.Util.Timing;
+using Gartenia.VelroNex.WorkerService.Jobs;
+using static Gartenia.VelroNex.Tests.WorkerService.StandIns;
+
+namespace Gartenia.VelroNex.Tests.WorkerService;
+
+/// <summary>
+/// What the running service says to the portal besides the jobs: the switches, the health ping,
+/// its log events and the job reports.
+/// </summary>
+[Collection("Service")]
+public class ServiceTrafficTests
+{
+    private static void RunOneCycle()
+    {
+        var executer = ServiceResolver.ResolveRequired<JobExecuter>();
+        var cycleDone = new TaskCompletionSource();
+        Action onDone = () => cycleDone.TrySetResult();
+        executer.AfterJobCycle += onDone;
+        using var stop = new CancellationTokenSource();
+        var loop = executer.ExecuteJobLoop(TimeSpan.FromMinutes(10), stop.Token);
+        try
+        {
+            Assert.True(cycleDone.Task.Wait(TimeSpan.FromMinutes(2)), "no cycle ended");
+        }
+        finally
+        {
+            executer.AfterJobCycle -= onDone;
+            stop.Cancel();
+            Record.Exception(loop.Wait);
+        }
+    }
+
+    private static int Pings() => Portal("_standin/pings")!["pings"]!.AsArray().Count(p => ((string?)p!["user_agent"])!.StartsWith("VelroNexCoreLib/"));
+
+    [Fact]
+    public void ACycleRunsTheJobsOnlyWhileThePortalSaysSo()
+    {
+        var customerDataJob = ServiceResolver.ResolveRequired<CustomerDataJob>();
+        SetPortalSwitch("transmitData", "0");
+        var lastRun = customerDataJob.LastExecutionInformation?.DateTime;
+        var pings = Pings();
+
+        RunOneCycle();
+
+        Assert.Equal(lastRun, customerDataJob.LastExecutionInformation?.DateTime);
+        Assert.True(Pings() > pings);
+
+        SetPortalSwitch("transmitData", "1");
+        SetPortalSwitch("transmitBaseData", "1");
+
+        RunOneCycle();
+
+        Assert.Equal(JobResultType.Success, customerDataJob.LastExecutionInformation!.Result!.Type);
+        Assert.NotEqual(lastRun, customerDataJob.LastExecutionInformation.DateTime);
+        Assert.Equal("0", (string?)Portal("system-config/talvalix-transfer-dataTransmission/transmitBaseData")!["value"]);
+        Assert.True(File.Exists(LastJobRunInfoFile.LastRunInfoFilePathForJob(ServiceResolver.ResolveRequired<BaseDataJob>())));
+        Assert.Contains("9001", (string?)Portal("task/talvalix-error-stammdatenabgleich")!["task"]!["description"]);
+    }
+
+    [Fact]
+    public void LogEventsFromInfoOnReachThePortal()
+    {
+        var dispatcher = ServiceResolver.ResolveRequired<IEventDispatcher<LogEvent>>();
+        var marker = Guid.NewGuid().ToString();
+
+        dispatcher.Signal(Log.From(GetType()).As(LogLevel.Debug).Stating("debug " + marker).Raise());
+        dispatcher.Signal(Log.From(GetType()).As(LogLevel.Info).Stating("info " + marker).Raise());
+
+        bool Logged(string text) => Portal("_standin/logs")!["logs"]!.AsArray().Any(l => ((string?)l!["log_message"])!.Contains(text));
+        Assert.True(ConditionAwaiter.WaitUntil(() => Logged("info " + marker), TimeSpan.FromSeconds(10)));
+        Assert.False(Logged("debug " + marker));
+    }
+}
