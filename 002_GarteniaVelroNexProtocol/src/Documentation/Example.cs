@@ -16,7 +16,8 @@ namespace Gartenia.VelroNex.Protocol.Documentation;
 [ExcludeFromCodeCoverage]
 internal class Example
 {
-    private const string SERVER_NAME = "localhost";
+    // Other systems have no remote pipes and accept only "." (this machine) as server name.
+    private static readonly string SERVER_NAME = OperatingSystem.IsWindows() ? "localhost" : ".";
 
     private const string PIPE_NAME = "Gartenia.VelroNex.Svc.NamedPipe";
 
@@ -129,11 +130,18 @@ internal class Example
         var pipeStream =
             new NamedPipeClientStream(SERVER_NAME, PIPE_NAME, PipeDirection.InOut, PipeOptions.Asynchronous);
         
-        var clientConnection = new PipeStreamConnection<Message>(pipeStream, this.envelopedMessagePacker);
+        // Other systems have no message mode; there each message is framed by its length, as the
+        // service does.
+        var clientConnection = OperatingSystem.IsWindows()
+            ? new PipeStreamConnection<Message>(pipeStream, this.envelopedMessagePacker)
+            : new FramedPipeStreamConnection<Message>(pipeStream, this.envelopedMessagePacker);
 
         pipeStream.Connect(connectionTimeout);
         // Message read mode must be set after connecting, as the pipe framing depends on it.
-        pipeStream.ReadMode = PipeTransmissionMode.Message;
+        if (OperatingSystem.IsWindows())
+        {
+            pipeStream.ReadMode = PipeTransmissionMode.Message;
+        }
 
         var connectionRequest = new ConnectionRequest { ClientVersion = new Version(1, 0, 0, 0) };
         clientConnection.WriteMessage(connectionRequest);

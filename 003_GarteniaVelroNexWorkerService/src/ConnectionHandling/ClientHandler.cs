@@ -43,7 +43,10 @@ public class ClientHandler
         new DatabaseConfigSaveRequestHandler(),
         new ApiConfigTestRequestHandler(),
         new DatabaseConfigTestRequestHandler(),
-        new DisconnectIndicationHandler()
+        new DisconnectIndicationHandler(),
+        new JobExecutionSuspensionRequiredIndicationHandler(),
+        new JobExecutionResumptionRequiredIndicationHandler(),
+        new SingleBaseDataJobExecutionRequiredIndicationHandler()
     };
 
     public delegate void ConnectionClosedHandler(object sender, EventArgs e);
