@@ -58,7 +58,8 @@ public class ServiceTrafficTests
         Assert.NotEqual(lastRun, customerDataJob.LastExecutionInformation.DateTime);
         Assert.Equal("0", (string?)Portal("system-config/talvalix-transfer-dataTransmission/transmitBaseData")!["value"]);
         Assert.True(File.Exists(LastJobRunInfoFile.LastRunInfoFilePathForJob(ServiceResolver.ResolveRequired<BaseDataJob>())));
-        Assert.Contains("9001", (string?)Portal("task/talvalix-error-stammdatenabgleich")!["task"]!["description"]);
+        Assert.True(ConditionAwaiter.WaitUntil(() => ((string?)Portal("task/talvalix-error-stammdatenabgleich")?["task"]!["description"])?.Contains("9001") == true,
+            TimeSpan.FromSeconds(10)));
     }
 
     [Fact]
