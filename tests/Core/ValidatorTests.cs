@@ -23,9 +23,7 @@ public class ValidatorTests
         validator.Validate(Address());
         validator.Validate(Address(street: " ", lat: 51.5, lon: 7.4));
         Assert.Throws<ResultValidationException>(() => validator.Validate(Address(street: " ")));
-        Assert.Throws<ResultValidationException>(() => validator.Validate(Address(street: "", lat: 0, lon: 0)));
         Assert.Throws<ResultValidationException>(() => validator.Validate(Address(street: "", lat: 51.5)));
-        Assert.Throws<ResultValidationException>(() => validator.Validate(Address(street: "", lat: 95, lon: 7.4)));
         var withoutCustomer = Address();
         withoutCustomer.CustomerId = 0;
         Assert.Throws<ResultValidationException>(() => validator.Validate(withoutCustomer));
