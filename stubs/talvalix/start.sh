@@ -43,7 +43,9 @@ for _ in $(seq 60); do "${ROOT[@]}" -e 'SELECT 1' >/dev/null 2>&1 && break; slee
 "${ROOT[@]}" -e 'SELECT 1' >/dev/null || { echo "start.sh: mariadbd did not start, see $RUN/mariadb.err" >&2; exit 1; }
 
 "${ROOT[@]}" <"$HERE/schema.sql"
+# Over TCP only talvalix gets in, as on a real ERP server; root keeps the socket used here.
 "${ROOT[@]}" <<'SQL'
+DROP USER IF EXISTS 'root'@'127.0.0.1', 'root'@'::1';
 CREATE USER IF NOT EXISTS 'talvalix'@'127.0.0.1' IDENTIFIED BY 'talvalix';
 GRANT ALL ON dba.* TO 'talvalix'@'127.0.0.1';
 GRANT ALL ON M00.* TO 'talvalix'@'127.0.0.1';
