@@ -21,11 +21,13 @@ public class BaseDataJobTests
 
         Assert.Equal(9, Erp("SELECT ExtId FROM dba.ExtId WHERE ExtBez = 'ESALES.OrderType'").Distinct().Count());
         Assert.Equal(["1", "2", "3"], Erp("SELECT ExtId FROM dba.ExtId WHERE ExtBez = 'ESALES.Unit' ORDER BY ExtId"));
-        Assert.Contains("1001,1002,2001,2002", PortalErpIds("catalog-items", "items"));
-        Assert.Contains("AK10,AM07,BB01", PortalErpIds("catalog-items", "items"));
-        Assert.DoesNotContain("9001", PortalErpIds("catalog-items", "items"));
+        var materials = PortalErpIds("catalog-items/wastetype", "items") + "," + PortalErpIds("catalog-items/bulkgood", "items");
+        Assert.Contains("1001,1002", materials);
+        Assert.Contains("2001,2002", materials);
+        Assert.DoesNotContain("9001", materials);
+        Assert.Contains("AK10,AM07,BB01", PortalErpIds("catalog-items/container", "items"));
         var portalId = Erp("SELECT ExtId FROM dba.ExtId WHERE ExtBez = 'ESALES.Product' AND IntId = '1001'").Single();
-        Assert.Equal("1001", (string?)Portal($"item/{portalId}")!["item"]!["erp_id"]);
+        Assert.Equal("1001", (string?)PortalRecord("catalog-items/wastetype", "items", portalId!)!["erp_id"]);
     }
 
     [Fact]
@@ -40,7 +42,7 @@ public class BaseDataJobTests
         Erp("INSERT INTO dba.ExtId (TableName, IntId, ExtId, ExtBez) VALUES ('EinhDef', 'kg', '99', 'ESALES.Unit')");
         Run();
 
-        Assert.Null(Portal($"item/{portalId}"));
+        Assert.Null(PortalRecord("catalog-items/wastetype", "items", portalId!));
         Assert.Empty(Erp("SELECT ExtId FROM dba.ExtId WHERE ExtBez = 'ESALES.Product' AND IntId = '7001'"));
         Assert.Empty(Erp("SELECT ExtId FROM dba.ExtId WHERE ExtBez = 'ESALES.Unit' AND IntId = 'kg'"));
     }

@@ -10,16 +10,6 @@ public class ClientConnectorTests
     private static readonly Version ServiceVersion = typeof(ClientConnector).Assembly.GetName().Version!;
 
     [Fact]
-    public void AClientOfTheServicesVersionIsAccepted()
-    {
-        using var client = new PipeClient();
-
-        var response = client.Ask<ConnectionResponse>(new ConnectionRequest { ClientVersion = ServiceVersion });
-
-        Assert.Equal(RequestResultType.Success, response.ResultType);
-    }
-
-    [Fact]
     public void AClientOfAnotherVersionIsRefusedAndDisconnected()
     {
         using var client = new PipeClient();

@@ -21,9 +21,9 @@ public class CustomerDataJobTests
         BaseDataJobTests.Run();
         Run();
 
-        var importedId = (string?)Portal("address/1")!["address"]!["erp_id"];
-        Assert.Equal(["1"], Erp($"SELECT ExtId FROM dba.ExtId WHERE ExtBez = 'ESALES.Address' AND IntId = '{importedId}'"));
-        Assert.Equal(["10001"], Erp($"SELECT KndNr FROM dba.LOrt WHERE LOrtId = {importedId}"));
+        var importedId = (string?)PortalRecord("addresses/delivery", "addresses", 1)!["erp_id"];
+        Assert.Equal(["1"], Erp("SELECT ExtId FROM dba.ExtId WHERE ExtBez = 'ESALES.Address' AND IntId = ?", importedId!));
+        Assert.Equal(["10001"], Erp("SELECT KndNr FROM dba.LOrt WHERE LOrtId = ?", importedId!));
         Assert.Contains("10001,10002", PortalErpIds("customers", "customers"));
         Assert.DoesNotContain("10003", PortalErpIds("customers", "customers"));
         Assert.Equal(["10001", "10002"], Erp("SELECT KndNr FROM dba.Kunde WHERE LastAnPortal IS NOT NULL AND PortalJN = 'J' ORDER BY KndNr"));
@@ -41,7 +41,7 @@ public class CustomerDataJobTests
         var errors = ServiceResolver.ResolveRequired<ILogEventCollector>().GetLogEventCollection(LogLevel.Error);
         Assert.Contains(errors, e => e.Message.Contains("Portal ID '2'") && e.Module == "Kundendatenabgleich");
         Assert.Contains(errors, e => e.Message.Contains("Baustelle Feldweg"));
-        Assert.Null((string?)Portal("customer/2")!["customer"]!["erp_id"]);
+        Assert.Null((string?)PortalRecord("customers", "customers", 2)!["erp_id"]);
         Assert.Contains("10001,10002", PortalErpIds("customers", "customers"));
     }
 
@@ -55,11 +55,11 @@ public class CustomerDataJobTests
             Erp("UPDATE dba.Adresse SET Name1 = 'Schmidt Erdbau KG' WHERE AdrId = (SELECT KuAdrId FROM dba.Kunde WHERE KndNr = '10002')");
             Erp("UPDATE dba.Kunde SET UpdDatum = NOW() + INTERVAL 1 MINUTE WHERE KndNr = '10002'");
             Run();
-            Assert.StartsWith("Schmidt Erdbau KG", (string?)Portal($"customer/{portalId}")!["customer"]!["address"]!["company"]);
+            Assert.StartsWith("Schmidt Erdbau KG", (string?)PortalRecord("customers", "customers", portalId!)!["address"]!["company"]);
 
             Erp("UPDATE dba.Kunde SET PortalJN = 'N' WHERE KndNr = '10002'");
             Run();
-            Assert.Null(Portal($"customer/{portalId}"));
+            Assert.Null(PortalRecord("customers", "customers", portalId!));
             Assert.Empty(Erp("SELECT ExtId FROM dba.ExtId WHERE ExtBez = 'ESALES.Customer' AND IntId = '10002'"));
         }
         finally

@@ -22,7 +22,7 @@ public class OrderDataJobTests
         Run();
 
         var requestId = Erp("SELECT IntId FROM dba.ExtId WHERE ExtBez = 'ESALES.Order' AND TableName = 'ConVgExt' AND ExtId = '1'").Single();
-        Assert.Equal(["10001"], Erp($"SELECT KndNr FROM dba.ConVgExt WHERE CVgMsgId = {requestId}"));
+        Assert.Equal(["10001"], Erp("SELECT KndNr FROM dba.ConVgExt WHERE CVgMsgId = ?", requestId!));
         Assert.Equal("Bitte vormittags stellen - Zufahrt über den Hof", (string?)Portal("order/1")!["order"]!["customer_note"]);
         Assert.Contains("500001,500002,500003", PortalErpIds("orders", "orders"));
         Assert.DoesNotContain("500004", PortalErpIds("orders", "orders"));
@@ -47,6 +47,6 @@ public class OrderDataJobTests
         var status = Portal($"order/{id}")!["order"]!["status_history"]![1]!;
         Assert.Equal("error", (string?)status["code"]);
         Assert.Equal("sales", (string?)status["notify_user_groups"]![0]);
-        Assert.Empty(Erp($"SELECT IntId FROM dba.ExtId WHERE ExtBez = 'ESALES.Order' AND TableName = 'ConVgExt' AND ExtId = '{id}'"));
+        Assert.Empty(Erp("SELECT IntId FROM dba.ExtId WHERE ExtBez = 'ESALES.Order' AND TableName = 'ConVgExt' AND ExtId = ?", id.ToString()));
     }
 }

@@ -33,18 +33,29 @@ public static class StandIns
     public static string? PortalErpIds(string path, string list) =>
         string.Join(",", Portal(path)![list]!.AsArray().Select(item => (string?)item!["erp_id"]).Order());
 
+    /// <summary>
+    /// The record with this portal id in a list route's answer, or null when the list does not hold it.
+    /// </summary>
+    public static JsonNode? PortalRecord(string path, string list, object id) =>
+        Portal(path)![list]!.AsArray().SingleOrDefault(item => item!["id"]!.ToString() == id.ToString());
+
     public static void SetPortalSwitch(string code, string value) =>
         ServiceResolver.ResolveRequired<IConfigApiConnector>(ServiceResolver.ResolveRequired<IGarteniaESalesApiConnectorProvider>().Get().Result)
             .Update("talvalix/transfer/dataTransmission", code, value).Wait();
 
     /// <summary>
-    /// The first column of every row, as text.
+    /// The first column of every row, as text. Each ? in the SQL takes the next value.
     /// </summary>
-    public static List<string?> Erp(string sql)
+    public static List<string?> Erp(string sql, params object[] parameters)
     {
         using var connection = new OdbcConnection($"DSN={ServiceFixture.DataSourceName};uid=talvalix;pwd=talvalix");
         connection.Open();
-        using var reader = new OdbcCommand(sql, connection).ExecuteReader();
+        using var command = new OdbcCommand(sql, connection);
+        foreach (var parameter in parameters)
+        {
+            command.Parameters.AddWithValue("?", parameter);
+        }
+        using var reader = command.ExecuteReader();
         var values = new List<string?>();
         while (reader.Read())
         {
