@@ -4,5 +4,4 @@ namespace Gartenia.VelroNex.Core.ESales.Api;
 
 public interface IWeighingReceiptApiConnector : IApiConnector<WeighingReceipt>
 {
-    Task<WeighingReceipt> Get(int id);
 }
