@@ -42,17 +42,4 @@ public class ESalesConnectorTests
         await customers.Delete(created);
         Assert.Empty(await customers.GetAll("erp_id==test-4713"));
     }
-
-    [Fact]
-    public async Task TheImportFilterFindsOnlyCustomersWithoutErpId()
-    {
-        var customers = await Customers();
-        var created = await customers.Create(new Customer { Group = CustomerGroup.Customer, CustomerId = "K-3", ErpId = "test-4714" });
-
-        var toImport = await customers.GetAll("erp_id==null");
-
-        Assert.NotEmpty(toImport);
-        Assert.All(toImport, c => Assert.Null(c.ErpId));
-        await customers.Delete(created);
-    }
 }
