@@ -3,7 +3,7 @@ using Gartenia.VelroNex.Core.Config.Api;
 namespace Gartenia.VelroNex.WorkerService.Config.Api;
 
 /// <summary>
-/// The service's execution switches, loaded from and saved to the portal.
+/// Lädt die Ausführungsschalter des Dienstes aus dem Portal und speichert sie dorthin.
 /// </summary>
 public interface IServiceConfig : IConfigLoader, IConfigSaver
 {

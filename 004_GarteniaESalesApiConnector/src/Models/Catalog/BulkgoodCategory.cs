@@ -35,6 +35,7 @@ public enum BulkgoodCategory
 
     [StringValue("miscellaneous")]
     Miscellaneous,
+
     [StringValue("hardwaste")]
     Hardwaste,
 

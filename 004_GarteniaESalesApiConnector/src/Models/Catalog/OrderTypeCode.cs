@@ -37,6 +37,7 @@ public enum OrderTypeCode
 
     [StringValue("delivery")]
     Delivery,
+
     [StringValue("disposalorderregular")]
     DisposalOrderRegular,
 
