@@ -8,11 +8,7 @@ namespace Gartenia.VelroNex.Tests.WorkerService;
 [Collection("Service")]
 public class BaseDataJobTests
 {
-    public static void Run()
-    {
-        var result = ServiceResolver.ResolveRequired<BaseDataJob>().ExecuteNow(CancellationToken.None).Result;
-        Assert.True(result.Type == JobResultType.Success, result.Message);
-    }
+    public static void Run() => ServiceFixture.Run<BaseDataJob>();
 
     [Fact]
     public void ItLinksThePortalsOrderTypesAndUnitsAndSendsTheValidMaterialsAndContainers()

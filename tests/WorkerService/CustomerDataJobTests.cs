@@ -9,11 +9,7 @@ namespace Gartenia.VelroNex.Tests.WorkerService;
 [Collection("Service")]
 public class CustomerDataJobTests
 {
-    public static void Run()
-    {
-        var result = ServiceResolver.ResolveRequired<CustomerDataJob>().ExecuteNow(CancellationToken.None).Result;
-        Assert.True(result.Type == JobResultType.Success, result.Message);
-    }
+    public static void Run() => ServiceFixture.Run<CustomerDataJob>();
 
     [Fact]
     public void ItImportsThePortalsDeliveryAddressAndSendsTheErpsCustomersAddressesAndContainers()

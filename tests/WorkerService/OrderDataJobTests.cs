@@ -1,4 +1,3 @@
-using Gartenia.Util.Servicing;
 using Gartenia.Util.Timing;
 using Gartenia.VelroNex.WorkerService.Jobs;
 using static Gartenia.VelroNex.Tests.WorkerService.StandIns;
@@ -12,8 +11,7 @@ public class OrderDataJobTests
     {
         BaseDataJobTests.Run();
         CustomerDataJobTests.Run();
-        var result = ServiceResolver.ResolveRequired<OrderDataJob>().ExecuteNow(CancellationToken.None).Result;
-        Assert.True(result.Type == JobResultType.Success, result.Message);
+        ServiceFixture.Run<OrderDataJob>();
     }
 
     [Fact]

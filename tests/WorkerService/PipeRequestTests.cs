@@ -76,21 +76,21 @@ public class PipeRequestTests
     [Fact]
     public void SuspensionResumptionAndASingleBaseDataRunAreSwitchedInThePortal()
     {
-        var (transmitData, transmitBaseData) = (PortalSwitch("transmitData"), PortalSwitch("transmitBaseData"));
+        var (transmitData, transmitBaseData) = (StandIns.PortalSwitch("transmitData"), StandIns.PortalSwitch("transmitBaseData"));
         using var client = Connect();
         try
         {
             var suspended = Ask<CurrentServiceExecutionConfigResponse>(client, new JobExecutionSuspensionRequiredIndication());
             Assert.False(suspended.ExecuteJobs);
-            Assert.Equal("0", PortalSwitch("transmitData"));
+            Assert.Equal("0", StandIns.PortalSwitch("transmitData"));
 
             var resumed = Ask<CurrentServiceExecutionConfigResponse>(client, new JobExecutionResumptionRequiredIndication());
             Assert.True(resumed.ExecuteJobs);
-            Assert.Equal("1", PortalSwitch("transmitData"));
+            Assert.Equal("1", StandIns.PortalSwitch("transmitData"));
 
             var baseData = Ask<CurrentServiceExecutionConfigResponse>(client, new SingleBaseDataJobExecutionRequiredIndication());
             Assert.True(baseData.ExecuteBaseDataJobWithNextCycle);
-            Assert.Equal("1", PortalSwitch("transmitBaseData"));
+            Assert.Equal("1", StandIns.PortalSwitch("transmitBaseData"));
         }
         finally
         {
@@ -131,7 +131,7 @@ public class PipeRequestTests
 
         ServiceResolver.ResolveRequired<IServiceConfig>().Load();
         var execution = Reply<CurrentServiceExecutionConfigResponse>(new CurrentServiceExecutionConfigRequestHandler(), Wrap(new CurrentServiceExecutionConfigRequest()));
-        Assert.Equal((PortalSwitch("transmitData") == "1", PortalSwitch("transmitBaseData") == "1"), (execution.ExecuteJobs, execution.ExecuteBaseDataJobWithNextCycle));
+        Assert.Equal((StandIns.PortalSwitch("transmitData") == "1", StandIns.PortalSwitch("transmitBaseData") == "1"), (execution.ExecuteJobs, execution.ExecuteBaseDataJobWithNextCycle));
 
         var collector = ServiceResolver.ResolveRequired<ILogEventCollector>();
         var warnings = collector.GetLogEventCollection(LogLevel.Warning).Count;
@@ -196,7 +196,4 @@ public class PipeRequestTests
         Assert.True(response.Contains<T>(), response.MessageType);
         return packer.UnpackAs<T>(response.Message);
     }
-
-    private static string? PortalSwitch(string code) =>
-        (string?)StandIns.Portal($"system-config/talvalix-transfer-dataTransmission/{code}")!["value"];
 }

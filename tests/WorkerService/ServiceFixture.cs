@@ -1,6 +1,8 @@
+using Gartenia.Util.Servicing;
 using Gartenia.VelroNex.WorkerService;
 using Gartenia.VelroNex.WorkerService.Config;
 using Gartenia.VelroNex.WorkerService.ConnectionHandling;
+using Gartenia.VelroNex.WorkerService.Jobs;
 
 namespace Gartenia.VelroNex.Tests.WorkerService;
 
@@ -30,6 +32,15 @@ public sealed class ServiceFixture : IDisposable
             """);
         _ = new WindowsBackgroundService(Connector);
         Connector.StartListeningAsync(stop.Token);
+    }
+
+    /// <summary>
+    /// Runs the registered job once, and fails the test unless it succeeds.
+    /// </summary>
+    public static void Run<TJob>() where TJob : Job
+    {
+        var result = ServiceResolver.ResolveRequired<TJob>().ExecuteNow(CancellationToken.None).Result;
+        Assert.True(result.Type == JobResultType.Success, result.Message);
     }
 
     public void Dispose()

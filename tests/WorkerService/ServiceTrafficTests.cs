@@ -56,7 +56,7 @@ public class ServiceTrafficTests
 
         Assert.Equal(JobResultType.Success, customerDataJob.LastExecutionInformation!.Result!.Type);
         Assert.NotEqual(lastRun, customerDataJob.LastExecutionInformation.DateTime);
-        Assert.Equal("0", (string?)Portal("system-config/talvalix-transfer-dataTransmission/transmitBaseData")!["value"]);
+        Assert.Equal("0", PortalSwitch("transmitBaseData"));
         Assert.True(File.Exists(LastJobRunInfoFile.LastRunInfoFilePathForJob(ServiceResolver.ResolveRequired<BaseDataJob>())));
         Assert.True(ConditionAwaiter.WaitUntil(() => ((string?)Portal("task/talvalix-error-stammdatenabgleich")?["task"]!["description"])?.Contains("9001") == true,
             TimeSpan.FromSeconds(10)));

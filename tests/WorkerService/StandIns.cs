@@ -39,6 +39,9 @@ public static class StandIns
     public static JsonNode? PortalRecord(string path, string list, object id) =>
         Portal(path)![list]!.AsArray().SingleOrDefault(item => item!["id"]!.ToString() == id.ToString());
 
+    public static string? PortalSwitch(string code) =>
+        (string?)Portal($"system-config/talvalix-transfer-dataTransmission/{code}")!["value"];
+
     public static void SetPortalSwitch(string code, string value) =>
         ServiceResolver.ResolveRequired<IConfigApiConnector>(ServiceResolver.ResolveRequired<IGarteniaESalesApiConnectorProvider>().Get().Result)
             .Update("talvalix/transfer/dataTransmission", code, value).Wait();
