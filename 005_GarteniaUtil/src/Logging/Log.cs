@@ -25,7 +25,8 @@ namespace Gartenia.Util.Logging
 		protected readonly Dictionary<string, string> context = new Dictionary<string, string>();
 
 		/// <summary>
-		/// Static and shared by every Log. It is merged into each event at raise time.
+		/// Static and shared by every Log and every thread, so each access locks it. It is merged
+		/// into each event at raise time.
 		/// </summary>
 		protected static readonly Dictionary<string, string> globalContext = new Dictionary<string, string>();
 
@@ -40,25 +41,31 @@ namespace Gartenia.Util.Logging
 		/// </summary>
 		public static void SetGlobalContext(string key, string value)
 		{
-			if (value == null)
+			lock (globalContext)
 			{
-				UnsetGlobalContext(key);
-			}
-			else if (globalContext.ContainsKey(key))
-			{
-				globalContext[key] = value;
-			}
-			else
-			{
-				globalContext.Add(key, value ?? "<?>");
+				if (value == null)
+				{
+					UnsetGlobalContext(key);
+				}
+				else if (globalContext.ContainsKey(key))
+				{
+					globalContext[key] = value;
+				}
+				else
+				{
+					globalContext.Add(key, value ?? "<?>");
+				}
 			}
 		}
 
 		public static void UnsetGlobalContext(string key)
 		{
-			if (globalContext.ContainsKey(key))
+			lock (globalContext)
 			{
-				globalContext.Remove(key);
+				if (globalContext.ContainsKey(key))
+				{
+					globalContext.Remove(key);
+				}
 			}
 		}
 
@@ -119,7 +126,9 @@ namespace Gartenia.Util.Logging
 			// A key present in both the event and global context makes ToDictionary throw
 			// ArgumentException. The result is a snapshot, so later global changes don't alter the
 			// event.
-			Dictionary<string, string> dictionary = context.Concat(globalContext).ToDictionary();
+			Dictionary<string, string> dictionary;
+			lock (globalContext)
+				dictionary = context.Concat(globalContext).ToDictionary();
 			return new LogEvent(sender, dateTime)
 			{
 				Level = level,
@@ -134,7 +143,9 @@ namespace Gartenia.Util.Logging
 		/*will raise event with current time instead of time at construction*/
 		public LogEvent RaiseNow()
 		{
-			Dictionary<string, string> dictionary = context.Concat(globalContext).ToDictionary();
+			Dictionary<string, string> dictionary;
+			lock (globalContext)
+				dictionary = context.Concat(globalContext).ToDictionary();
 			return new LogEvent(sender, DateTime.UtcNow)
 			{
 				Level = level,

@@ -59,35 +59,39 @@ namespace Gartenia.Util.Servicing
 
 		/// <summary>
 		/// A stored instance wins over any passed ctorParams. Arguments passed here replace the
-		/// registered ones only when at least one is given.
+		/// registered ones only when at least one is given. The registration is locked, so
+		/// concurrent first resolutions of a singleton create it once.
 		/// </summary>
 		internal static TInterface ResolveService<TInterface>(Service service, params object[] ctorParams)
 		{
-			if (service.Instance != null)
+			lock (service)
 			{
-				return (TInterface)service.Instance;
+				if (service.Instance != null)
+				{
+					return (TInterface)service.Instance;
+				}
+				var parameters = ctorParams.Length > 0 ? ctorParams : service.CtorParams;
+				object instance;
+				try
+				{
+					// OptionalParamBinding lets constructors with trailing optional parameters match
+					// fewer arguments.
+					instance = Activator.CreateInstance(service.ImplementingType, BindingFlags.Public | BindingFlags.Instance | BindingFlags.CreateInstance | BindingFlags.OptionalParamBinding,
+						null, parameters, CultureInfo.CurrentCulture)!;
+				}
+				catch (MissingMethodException)
+				{
+					// Thrown when no public constructor fits the chosen arguments.
+					throw ServiceResolverException.ForNoMatchingCtorFound(service.ImplementingType);
+				}
+				if (service.Lifetime == ServiceLifetime.Singleton)
+				{
+					// Cached on the registration, so later resolutions return this object and ignore
+					// their arguments.
+					service.Instance = instance;
+				}
+				return (TInterface)instance;
 			}
-			var parameters = ctorParams.Length > 0 ? ctorParams : service.CtorParams;
-			object instance;
-			try
-			{
-				// OptionalParamBinding lets constructors with trailing optional parameters match
-				// fewer arguments.
-				instance = Activator.CreateInstance(service.ImplementingType, BindingFlags.Public | BindingFlags.Instance | BindingFlags.CreateInstance | BindingFlags.OptionalParamBinding,
-					null, parameters, CultureInfo.CurrentCulture)!;
-			}
-			catch (MissingMethodException)
-			{
-				// Thrown when no public constructor fits the chosen arguments.
-				throw ServiceResolverException.ForNoMatchingCtorFound(service.ImplementingType);
-			}
-			if (service.Lifetime == ServiceLifetime.Singleton)
-			{
-				// Cached on the registration, so later resolutions return this object and ignore
-				// their arguments.
-				service.Instance = instance;
-			}
-			return (TInterface)instance;
 		}
 
 		private static void RemoveExistingServiceForInterface<TInterface>()
