@@ -120,10 +120,10 @@ public class CatalogApi: Endpoint
     /// <exception cref="CatalogException">If the response from the Gartenia server denied / indicates that the request (or the application) was not processed successfully. (HTTP-500)</exception>
     public async Task<ItemResponse<TItem>> GetItemById<TItem>(int id) where TItem: Item
     {
-        // The path here is "item/{id}", while create, patch and delete use "catalog-item".
+        // The same "catalog-item" resource that create, patch and delete use.
         return await PerformExceptionHandledConnectorOperation<ItemResponse<TItem>>(async () =>
         {
-            var response = await connector.GetAsync($"item/{id}");
+            var response = await connector.GetAsync($"catalog-item/{id}");
             return await SingleItemFromResponse<TItem>(response);
         });
     }

@@ -80,7 +80,8 @@ namespace Gartenia.ESales.ApiConnector.Models.Address
             }
             return false;
         }
-        public override int GetHashCode() => System.HashCode.Combine(Type, Id, ErpId);
+        // Only Type is hashed: equal addresses may differ in Id or in ErpId.
+        public override int GetHashCode() => System.HashCode.Combine(Type);
 
         /// <summary>
         /// Not virtual. Called through an Address reference on a DeliveryAddress, it returns a

@@ -28,7 +28,7 @@ namespace Gartenia.ESales.ApiConnector.Models.Catalog
         /// Equality is decided entirely by Product.Equals, so Category is not compared.
         /// </summary>
         public bool Equals(Bulkgood other) => other is not null && base.Equals(other);
-        public override int GetHashCode() => System.HashCode.Combine(base.GetHashCode(), Category);
+        public override int GetHashCode() => base.GetHashCode();
 
         public Bulkgood() : base()
         {
@@ -44,6 +44,7 @@ namespace Gartenia.ESales.ApiConnector.Models.Catalog
             ErpId = ErpId,
             AvalId = AvalId,
             Name = Name,
+            Description = Description,
             UnitId = UnitId,
             UnitAvalId = UnitAvalId,
             UnitString = UnitString,

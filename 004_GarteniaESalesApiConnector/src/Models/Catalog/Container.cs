@@ -40,7 +40,8 @@ namespace Gartenia.ESales.ApiConnector.Models.Catalog
             }
             return false;
         }
-        public override int GetHashCode() => System.HashCode.Combine(Id, ErpId, Note);
+        // Only Note is hashed: equal containers may differ in Id or in ErpId.
+        public override int GetHashCode() => System.HashCode.Combine(Note);
 
         public Container() : base()
         {

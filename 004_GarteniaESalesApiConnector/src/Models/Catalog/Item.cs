@@ -47,7 +47,8 @@ namespace Gartenia.ESales.ApiConnector.Models.Catalog
                 && Type == other.Type 
                 && (Id == other.Id || ErpId == other.ErpId);
         }
-        public override int GetHashCode() => System.HashCode.Combine(Id, ErpId);
+        // Only Type is hashed: equal items may differ in Id or in ErpId.
+        public override int GetHashCode() => System.HashCode.Combine(Type);
 
         public Item()
         {

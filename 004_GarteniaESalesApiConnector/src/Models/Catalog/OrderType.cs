@@ -39,7 +39,9 @@ namespace Gartenia.ESales.ApiConnector.Models.Catalog
             }
             return false;
         }
-        public override int GetHashCode() => System.HashCode.Combine(Code, Id, ErpId, Code, Name, AvalId);
+        // Only Code is hashed: equal order types may differ in Id or ErpId, and Name and AvalId are
+        // not compared.
+        public override int GetHashCode() => System.HashCode.Combine(Code);
         /// <summary>
         /// Copies all five properties.
         /// </summary>

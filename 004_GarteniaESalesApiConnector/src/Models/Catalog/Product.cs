@@ -45,7 +45,8 @@ namespace Gartenia.ESales.ApiConnector.Models.Catalog
             }
             return false;
         }
-        public override int GetHashCode() => System.HashCode.Combine(Id, ErpId, Amount, ConfirmedAmount, UnitString);
+        // Id and ErpId are left out: equal products may differ in one of them.
+        public override int GetHashCode() => System.HashCode.Combine(Amount, ConfirmedAmount, UnitString);
 
         /// <summary>
         /// Protected, so only subclasses can construct a Product.

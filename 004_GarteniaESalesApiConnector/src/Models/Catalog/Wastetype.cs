@@ -24,7 +24,7 @@ namespace Gartenia.ESales.ApiConnector.Models.Catalog
         /// Equality is decided entirely by Product.Equals, so AVV is not compared.
         /// </summary>
         public bool Equals(Wastetype other) => other is not null && base.Equals(other);
-        public override int GetHashCode() => System.HashCode.Combine(base.GetHashCode(), AVV);
+        public override int GetHashCode() => base.GetHashCode();
         public Wastetype() : base()
         {
             Type = ItemType.Wastetype;
@@ -39,6 +39,7 @@ namespace Gartenia.ESales.ApiConnector.Models.Catalog
             ErpId = ErpId,
             AvalId = AvalId,
             Name = Name,
+            Description = Description,
             UnitId = UnitId,
             UnitAvalId = UnitAvalId,
             UnitString = UnitString,

@@ -102,9 +102,7 @@ namespace Gartenia.ESales.ApiConnector.Models.Customer
         /// A hash code for this instance, suitable for use in hashing algorithms and data structures like a hash table.
         /// </returns>
         public override int GetHashCode()
-            => HashCode.Combine(Group,
-                                Id,
-                                ErpId);
+            => HashCode.Combine(Group);
 
         /// <summary>
         /// Creates a copy of the customer.

@@ -117,9 +117,7 @@ namespace Gartenia.ESales.ApiConnector.Models.DisposalVerification
         /// A hash code for this instance, suitable for use in hashing algorithms and data structures like a hash table.
         /// </returns>
         public override int GetHashCode()
-            => HashCode.Combine(Id,
-                                ErpId,
-                                SecondErpId);
+            => 0; // Equal instances may share any one of the three ids, so no id can be hashed.
 
         /// <summary>
         /// Determines whether the specified <see cref="WeighingReceipt" />, is equal to this instance.

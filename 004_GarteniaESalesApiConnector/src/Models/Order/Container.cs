@@ -26,7 +26,8 @@ public class Container : Catalog.Container
     /// <inheritdoc />
     public override int GetHashCode()
     {
-        return HashCode.Combine(Id, ErpId, Note);
+        // Only Note is hashed: equal containers may differ in Id or in ErpId.
+        return HashCode.Combine(Note);
     }
 
     /// <inheritdoc />

@@ -67,8 +67,7 @@ namespace Gartenia.ESales.ApiConnector.Models.Order
         /// A hash code for this instance, suitable for use in hashing algorithms and data structures like a hash table. 
         /// </returns>
         public override int GetHashCode()
-            => HashCode.Combine(base.GetHashCode(),
-                                StatusDateTime);
+            => base.GetHashCode();
 
         /// <summary>
         /// Creates a copy of this history status.
@@ -82,7 +81,9 @@ namespace Gartenia.ESales.ApiConnector.Models.Order
                 Code = Code,
                 Name = Name,
                 State = State,
-                StatusDateTime = StatusDateTime
+                Comment = Comment,
+                StatusDateTime = StatusDateTime,
+                NotificationUserGroups = NotificationUserGroups?.ToList()
             };
     }
 }

@@ -228,10 +228,7 @@ namespace Gartenia.ESales.ApiConnector.Models.Order
         /// A hash code for this instance, suitable for use in hashing algorithms and data structures like a hash table.
         /// </returns>
         public override int GetHashCode()
-            => HashCode.Combine(Id,
-                                ErpId,
-                                SecondErpId,
-                                DeliveryAddress,
+            => HashCode.Combine(DeliveryAddress,
                                 OrderType,
                                 Container,
                                 Product,
@@ -255,8 +252,11 @@ namespace Gartenia.ESales.ApiConnector.Models.Order
                 SecondErpId = SecondErpId,
                 UserId = UserId,
                 CustomerId = CustomerId,
+                ServiceType = ServiceType,
+                Source = Source,
                 CustomerNote = CustomerNote,
                 CommissionedBy = CommissionedBy,
+                Reference = Reference,
                 CreatedAt = CreatedAt,
                 UpdatedAt = UpdatedAt,
                 DeliveryAddress = DeliveryAddress?.Clone(),
@@ -268,8 +268,7 @@ namespace Gartenia.ESales.ApiConnector.Models.Order
             };
 
             // A null StatusHistory becomes an empty list in the copy, so the copy's StatusHistory
-            // is never null. Entries keep their order, and each goes through HistoryStatus.Clone,
-            // which copies Code, Name, State and StatusDateTime only.
+            // is never null. Entries keep their order, and each goes through HistoryStatus.Clone.
             foreach (var historyStatus in StatusHistory ?? new List<HistoryStatus>())
                 order.StatusHistory.Add(historyStatus.Clone());
 

@@ -41,7 +41,7 @@ namespace Gartenia.ESales.ApiConnector.Models.Order
         public string SecondErpId { get; set; }
 
         /// <summary>
-        /// Reference takes no part in Equals or GetHashCode, which look only at Id, ErpId and
+        /// Reference takes no part in Equals or GetHashCode; Equals looks only at Id, ErpId and
         /// SecondErpId. Two stubs with different references but a shared identifier therefore
         /// compare equal, and a set keyed on stubs keeps only one of them. Clone does copy
         /// Reference, so a cloned stub carries the same value as its source. Unlike CreatedAt and
@@ -131,9 +131,7 @@ namespace Gartenia.ESales.ApiConnector.Models.Order
         /// A hash code for this instance, suitable for use in hashing algorithms and data structures like a hash table.
         /// </returns>
         public override int GetHashCode()
-            => HashCode.Combine(Id,
-                                ErpId,
-                                SecondErpId);
+            => 0; // Equal instances may share any one of the three ids, so no id can be hashed.
 
         /// <summary>
         /// Creates a copy of this order stub.

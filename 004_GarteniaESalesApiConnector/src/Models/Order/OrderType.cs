@@ -9,9 +9,9 @@ public class OrderType : Catalog.OrderType
 {
 	public override int GetHashCode()
 	{
-		// Code is combined twice; this only weights it, so instances equal by their fields still
-		// hash alike.
-		return HashCode.Combine(Code, Id, ErpId, Code, Name, AvalId);
+		// Only Code is hashed: equal order types may differ in Id or ErpId, and Name and AvalId are
+		// not compared.
+		return HashCode.Combine(Code);
 	}
 
 	public override OrderType Clone()

@@ -80,8 +80,7 @@ namespace Gartenia.ESales.ApiConnector.Models.Order
         /// A hash code for this instance, suitable for use in hashing algorithms and data structures like a hash table.
         /// </returns>
         public override int GetHashCode()
-            => HashCode.Combine(State,
-                                Code);
+            => HashCode.Combine(Code);
 
         /// <summary>
         /// Creates a copy of this status.

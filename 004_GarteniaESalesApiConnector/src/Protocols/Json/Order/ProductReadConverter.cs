@@ -21,6 +21,13 @@ internal class ProductReadConverter : JsonConverter<Product>
     /// <inheritdoc />
     public override Product ReadJson(JsonReader reader, Type objectType, Product? existingValue, bool hasExistingValue, JsonSerializer serializer)
     {
+        // A null product stays null; only an object is read, so the reader never runs on into the
+        // properties of the enclosing object.
+        if (reader.TokenType == JsonToken.Null)
+            return null!;
+        if (reader.TokenType != JsonToken.StartObject)
+            throw new JsonException($"Cannot deserialize {reader.TokenType} as either Bulkgood or Wastetype");
+
         // Both candidates are filled in parallel. A candidate is dropped (set to null) once a
         // property appears that its type does not declare.
         Wastetype? wastetypeResult = new();
