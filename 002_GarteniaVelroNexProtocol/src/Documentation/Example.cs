@@ -48,79 +48,88 @@ internal class Example
         
         await pipeStream.WaitForConnectionAsync();
 
+        // Serves the client's requests one after another, until it says it disconnects.
         var messageEnvelope = serverSideInboundConnection.ReadMessage<Envelope>();
 
-        if (messageEnvelope.Contains<ConnectionRequest>())
+        while (!messageEnvelope.Contains<DisconnectIndication>())
         {
-            var clientVersion = this.messagePacker.UnpackAs<ConnectionRequest>(messageEnvelope.Message).ClientVersion;
-
-            if (clientVersion != new Version(1, 0, 0, 0))
+            if (messageEnvelope.Contains<ConnectionRequest>())
             {
-                var failedConnectionResponse = new ConnectionResponse()
-                    .AsFailure()
-                    .WithMessage("Client and Service versions do not match")
-                    .WithMessage("The connection has been closed");
-                
-                serverSideOutboundConnection.WriteMessage(failedConnectionResponse);
-                // Disposing either connection closes the shared stream; the second call acts on an
-                // already closed stream.
-                serverSideInboundConnection.Dispose();
-                serverSideOutboundConnection.Dispose();
-                
-                return;
-            }
+                var clientVersion = this.messagePacker.UnpackAs<ConnectionRequest>(messageEnvelope.Message).ClientVersion;
 
-            var successfulConnectionResponse = new ConnectionResponse()
-                .AsSuccess()
-                .WithMessage("Connection established");
-
-            serverSideOutboundConnection.WriteMessage(successfulConnectionResponse);
-        }
-        else if (messageEnvelope.Contains<RecentLogsRequest>())
-        {
-            var allMessages = new List<LogEvent>();
-            var maxMessagesPerMessage = 100;
-            var doneTransmission = false;
-
-            do
-            {
-                // Takes at most 100 events per part; with 250 events the parts hold 100, 100 and
-                // 50.
-                var messageCount = Math.Min(maxMessagesPerMessage, allMessages.Count);
-                var slice = allMessages.Slice(0, messageCount);
-
-                var recentEventsResponse = new RecentLogsResponse
-                    { LogEvents = slice.ToList(), EndOfTransmission = false };
-
-                allMessages.RemoveRange(0, messageCount);
-
-                // An empty list still sends one part, marked as the last, so the client loop
-                // always ends.
-                if (allMessages.Count == 0)
+                if (clientVersion != new Version(1, 0, 0, 0))
                 {
-                    recentEventsResponse.EndOfTransmission = true;
-                    doneTransmission = true;
+                    var failedConnectionResponse = new ConnectionResponse()
+                        .AsFailure()
+                        .WithMessage("Client and Service versions do not match")
+                        .WithMessage("The connection has been closed");
+                
+                    serverSideOutboundConnection.WriteMessage(failedConnectionResponse);
+                    // Disposing either connection closes the shared stream; the second call acts on an
+                    // already closed stream.
+                    serverSideInboundConnection.Dispose();
+                    serverSideOutboundConnection.Dispose();
+                
+                    return;
                 }
 
-                serverSideOutboundConnection.WriteMessage(recentEventsResponse);
+                var successfulConnectionResponse = new ConnectionResponse()
+                    .AsSuccess()
+                    .WithMessage("Connection established");
 
-                var gotContinuationSignal = false;
+                serverSideOutboundConnection.WriteMessage(successfulConnectionResponse);
+            }
+            else if (messageEnvelope.Contains<RecentLogsRequest>())
+            {
+                var allMessages = new List<LogEvent>();
+                var maxMessagesPerMessage = 100;
+                var doneTransmission = false;
 
-                // Waits for the client's continuation signal before the next part; other envelopes
-                // are read and dropped.
                 do
                 {
-                    var inboundSignal = serverSideInboundConnection.ReadMessage<Envelope>();
+                    // Takes at most 100 events per part; with 250 events the parts hold 100, 100 and
+                    // 50.
+                    var messageCount = Math.Min(maxMessagesPerMessage, allMessages.Count);
+                    var slice = allMessages.Slice(0, messageCount);
 
-                    if (inboundSignal.Contains<ContinuationIndication<RecentLogsResponse>>())
+                    var recentEventsResponse = new RecentLogsResponse
+                        { LogEvents = slice.ToList(), EndOfTransmission = false };
+
+                    allMessages.RemoveRange(0, messageCount);
+
+                    // An empty list still sends one part, marked as the last, so the client loop
+                    // always ends.
+                    if (allMessages.Count == 0)
                     {
-                        gotContinuationSignal = true;
+                        recentEventsResponse.EndOfTransmission = true;
+                        doneTransmission = true;
                     }
+
+                    serverSideOutboundConnection.WriteMessage(recentEventsResponse);
+
+                    var gotContinuationSignal = false;
+
+                    // Waits for the client's continuation signal before the next part; other envelopes
+                    // are read and dropped.
+                    do
+                    {
+                        var inboundSignal = serverSideInboundConnection.ReadMessage<Envelope>();
+
+                        if (inboundSignal.Contains<ContinuationIndication<RecentLogsResponse>>())
+                        {
+                            gotContinuationSignal = true;
+                        }
+                    }
+                    while (!gotContinuationSignal);
                 }
-                while (!gotContinuationSignal);
+                while (!doneTransmission);
             }
-            while (!doneTransmission);
+
+            messageEnvelope = serverSideInboundConnection.ReadMessage<Envelope>();
         }
+
+        serverSideInboundConnection.Dispose();
+        serverSideOutboundConnection.Dispose();
     }
 
     public void ClientSide()
@@ -169,5 +178,8 @@ internal class Example
             clientConnection.WriteMessage(new ContinuationIndication<RecentLogsResponse>());
         }
         while (!recentLogsResponse.EndOfTransmission);
+
+        clientConnection.WriteMessage(new DisconnectIndication());
+        clientConnection.Dispose();
     }
 }
