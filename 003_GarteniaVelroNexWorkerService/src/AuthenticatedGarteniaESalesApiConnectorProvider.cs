@@ -35,9 +35,8 @@ public class AuthenticatedGarteniaESalesApiConnectorProvider : IGarteniaESalesAp
             }
             
             if (!response.IsSuccessResponse()) {
-                // Uses only the first message's text; a failure response with no messages would
-                // throw here instead and be logged as an unknown error.
-                throw new LoginFailedException(response?.Messages.First().Text);
+                // Uses only the first message's text, if there is one.
+                throw new LoginFailedException(response?.Messages.FirstOrDefault()?.Text);
             }
             
             return connector;

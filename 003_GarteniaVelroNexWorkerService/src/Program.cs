@@ -87,8 +87,9 @@ public class Program {
     internal static async Task UninstallService() {
         try {
             // Stopping first lets delete remove the service at once instead of marking it for
-            // deletion while it runs.
-            await Cli.Wrap("sc.exe").WithArguments(["stop", ServiceName]).ExecuteAsync();
+            // deletion while it runs. A service that is not running cannot be stopped; that
+            // refusal does not keep it from being deleted.
+            await Cli.Wrap("sc.exe").WithArguments(["stop", ServiceName]).WithValidation(CommandResultValidation.None).ExecuteAsync();
             await Cli.Wrap("sc.exe").WithArguments(["delete", ServiceName]).ExecuteAsync();
         }
         catch (Exception e) {

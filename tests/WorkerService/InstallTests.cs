@@ -33,15 +33,29 @@ public sealed class InstallTests : IDisposable
     }
 
     [Fact]
+    public void UninstallRemovesAServiceThatIsNotRunning()
+    {
+        Run("/Install");
+        File.WriteAllText(registry, File.ReadAllText(registry).Replace("RUNNING", "STOPPED"));
+
+        var (exitCode, output) = Run("/Uninstall");
+
+        Assert.Equal(0, exitCode);
+        Assert.Empty(Records());
+        Assert.Equal("", output);
+    }
+
+    [Fact]
     public void UninstallWithNothingInstalledPrintsTheRefusalAndExitsNormally()
     {
         var (exitCode, output) = Run("/Uninstall");
 
         Assert.Equal(0, exitCode);
         // CliWrap drops sc.exe's own text; its exception names the command and the exit code,
-        // 1060 (no such service) cut to 8 bits by Unix: 36.
+        // 1060 (no such service) cut to 8 bits by Unix: 36. The refused stop does not end the
+        // uninstall, the refused delete does.
         Assert.Contains("CommandExecutionException", output);
-        Assert.Contains($"sc.exe stop \"{ServiceName}\"", output);
+        Assert.Contains($"sc.exe delete \"{ServiceName}\"", output);
         Assert.Contains("non-zero exit code (36)", output);
     }
 

@@ -2,6 +2,13 @@ using Gartenia.Util.Events;
 using Gartenia.Util.Logging;
 using Gartenia.Util.Servicing;
 using Gartenia.Util.Timing;
+using Gartenia.VelroNex.Core.Config.Api;
+using Gartenia.VelroNex.Protocol.Messages;
+using Gartenia.VelroNex.Protocol.Messages.Api;
+using Gartenia.VelroNex.Protocol.Messages.Config;
+using Gartenia.VelroNex.Protocol.Transport.Packing;
+using Gartenia.VelroNex.WorkerService.Config.Api;
+using Gartenia.VelroNex.WorkerService.MessageHandling.Config;
 using Gartenia.VelroNex.WorkerService.Jobs;
 using static Gartenia.VelroNex.Tests.WorkerService.StandIns;
 
@@ -60,6 +67,71 @@ public class ServiceTrafficTests
         Assert.True(File.Exists(LastJobRunInfoFile.LastRunInfoFilePathForJob(ServiceResolver.ResolveRequired<BaseDataJob>())));
         Assert.True(ConditionAwaiter.WaitUntil(() => ((string?)Portal("task/talvalix-error-stammdatenabgleich")?["task"]!["description"])?.Contains("9001") == true,
             TimeSpan.FromSeconds(10)));
+    }
+
+    [Fact]
+    public void SwitchesThatCouldNotBeLoadedAreNotWrittenBack()
+    {
+        var serviceConfig = ServiceResolver.ResolveRequired<IServiceConfig>();
+        var appConfig = (IConfigSetter)ServiceResolver.ResolveRequired<IConfigGetter>();
+        SetPortalSwitch("transmitData", "1");
+
+        appConfig.SetConfigValue("ApiToken", "wrong-token");
+        try
+        {
+            serviceConfig.Load();
+        }
+        finally
+        {
+            appConfig.SetConfigValue("ApiToken", ServiceFixture.ApiToken);
+        }
+        serviceConfig.Save();
+
+        Assert.Equal("1", PortalSwitch("transmitData"));
+        serviceConfig.Load();
+    }
+
+    [Fact]
+    public void AnEngagedIdleLockHoldsTheNextCycleUntilItIsReleasedAndAFailedSaveReleasesIt()
+    {
+        var executer = ServiceResolver.ResolveRequired<JobExecuter>();
+        var pendingConfig = ServiceResolver.ResolveRequired<IPendingConfig>();
+        var (apiBaseUrl, transmitData) = (pendingConfig.GetConfigValue<string>("ApiBaseUrl"), PortalSwitch("transmitData"));
+        SetPortalSwitch("transmitData", "0");
+        var cycles = 0;
+        Action count = () => Interlocked.Increment(ref cycles);
+        executer.AfterJobCycle += count;
+        using var stop = new CancellationTokenSource();
+        Task? loop = null;
+        try
+        {
+            // A URL without its scheme is saved, then fails the health ping.
+            var save = new ApiConfigSaveRequestHandler().Handle(Envelope.WithMessage<ApiConfigSaveRequest>(
+                new JsonMessagePacker().Pack(new ApiConfigSaveRequest { ApiBaseUrl = "esales.example.com", ApiToken = ServiceFixture.ApiToken })));
+            Assert.Equal(RequestResultType.Failure, new JsonMessagePacker().UnpackAs<ConfigSaveResponse>(save.ResponseEnvelope.Message).ResultType);
+            pendingConfig.SetConfigValue("ApiBaseUrl", apiBaseUrl);
+            pendingConfig.Save();
+
+            loop = executer.ExecuteJobLoop(TimeSpan.FromMilliseconds(100), stop.Token);
+            Assert.True(ConditionAwaiter.WaitUntil(() => Volatile.Read(ref cycles) >= 2, TimeSpan.FromSeconds(10)), "the failed save left the lock engaged");
+
+            executer.EngageIdleLock();
+            Thread.Sleep(500);
+            var cyclesWhileLocked = Volatile.Read(ref cycles);
+            Thread.Sleep(1000);
+            Assert.Equal(cyclesWhileLocked, Volatile.Read(ref cycles));
+
+            executer.DisengageIdleLock();
+            Assert.True(ConditionAwaiter.WaitUntil(() => Volatile.Read(ref cycles) > cyclesWhileLocked, TimeSpan.FromSeconds(10)));
+        }
+        finally
+        {
+            executer.DisengageIdleLock();
+            executer.AfterJobCycle -= count;
+            stop.Cancel();
+            Record.Exception(() => loop?.Wait());
+            SetPortalSwitch("transmitData", transmitData!);
+        }
     }
 
     [Fact]

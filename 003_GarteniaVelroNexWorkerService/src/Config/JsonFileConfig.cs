@@ -32,6 +32,11 @@ public abstract class JsonFileConfig<TConfig> : IConfigLoader, IConfigGetter, IC
 
     public void Save()
     {
+        if(loadingStrategy == ConfigLoadingStrategy.Lazy && config == null)
+        {
+            config = LoadConfigFromFile();
+        }
+
         var jsonCfg = JsonConvert.SerializeObject(config, Formatting.Indented);
         File.WriteAllText(jsonFilePath, jsonCfg);
         unsafedChanges = false;
@@ -60,6 +65,11 @@ public abstract class JsonFileConfig<TConfig> : IConfigLoader, IConfigGetter, IC
         if (null == pInfo)
         {
             throw new KeyNotFoundException($"The given key '{configKey}' was not present in the config.");
+        }
+
+        if(loadingStrategy == ConfigLoadingStrategy.Lazy && config == null)
+        {
+            config = LoadConfigFromFile();
         }
 
         pInfo.SetValue(config, value);

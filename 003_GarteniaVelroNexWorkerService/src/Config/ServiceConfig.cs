@@ -60,16 +60,19 @@ public class ServiceConfig : IServiceConfig
                 configEntry.ChangedSinceLastLoad = false;
             }
         }
-        catch
+        catch (Exception ex)
         {
+            logEventDispatcher?.Signal(Log.From(GetType()).Concerning("Servicekonfiguration").As(LogLevel.Error)
+                .Stating($"Beim Laden der Servicekonfiguration trat ein Fehler auf. {ex.Message}").Raise());
             /*
              * Sollte keine Antwort möglich sein werden beide Configwerte auf false gesetzt da in diesem Fall davon ausgegangen
              * werden kann dass der Server nicht erreichbar ist und die Laufzeit sonst unnötig verlängert wird.
              */
             SetConfigValue(nameof(ServiceExecutionConfig.ExecuteJobs), false);
-            // SetConfigValue marks these entries as changed, so a later OnlyChanged save writes
-            // the forced "False" back as "0" to the remote side.
             SetConfigValue(nameof(ServiceExecutionConfig.ExecuteBaseDataJobWithNextCycle), false);
+            // The forced values are no change of the operator's, so a later OnlyChanged save does
+            // not write them back to the remote side.
+            executionConfig.ForEach(entry => entry.ChangedSinceLastLoad = false);
         }
     }
 
@@ -163,7 +166,7 @@ public class ServiceConfig : IServiceConfig
     /// <inheritdoc />
     public bool HasUnsavedChanges()
     {
-        // True after any set call, including the forced fallback in Load, until a save clears the
+        // True after any set call, except the forced fallback in Load, until a save clears the
         // flag.
         return executionConfig.Any(item => item.ChangedSinceLastLoad);
     }

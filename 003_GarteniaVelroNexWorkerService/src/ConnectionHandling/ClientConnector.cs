@@ -64,10 +64,15 @@ public class ClientConnector
         pipeServer?.Dispose();
 
         var tasks = new List<Task>();
-        connectedClients.ForEach(client =>
+        // Taken as the handler of ConnectionClosed takes it, so a client that closes meanwhile is
+        // not removed from the list while it is walked.
+        lock (lockObj)
         {
-            tasks.Add(Task.Run(client.TerminateConnection));
-        });
+            connectedClients.ForEach(client =>
+            {
+                tasks.Add(Task.Run(client.TerminateConnection));
+            });
+        }
         Task.WaitAll(tasks.ToArray());
     }
 

@@ -28,6 +28,7 @@ public class ClientHandler
     private readonly CancellationTokenSource cts;
     private readonly JsonEnvelopePacker<Envelope> envPacker;
     private readonly IEventDispatcher<LogEvent>? logEventDispatcher;
+    private int connectionClosedRaised;
     public event ConnectionClosedHandler ConnectionClosed;
     public event ExceptionOccuredHandler ExceptionOccured;
 
@@ -60,7 +61,7 @@ public class ClientHandler
             ? new PipeStreamConnection<Envelope>(pipeServer, envPacker)
             : new FramedPipeStreamConnection<Envelope>(pipeServer, envPacker);
         cts = new CancellationTokenSource();
-        mainTask = Task.Run(() => { Run(cts.Token); }, cts.Token);
+        mainTask = Run(cts.Token);
     }
 
     public void TerminateConnection()
@@ -68,6 +69,8 @@ public class ClientHandler
         try
         {
             cts.Cancel();
+            // Closing the connection ends a read the client loop is blocked in, so the wait returns.
+            clientConnection.Dispose();
             mainTask.Wait();
         }
         finally
@@ -81,12 +84,12 @@ public class ClientHandler
     {
         var task = Task.Run(() =>
         {
-            var firstEnvelope = clientConnection.ReadMessage<Envelope>();
             bool terminateConnection = false;
-            LogAs(LogLevel.Info, "Received first envelope");
 
             try
             {
+                var firstEnvelope = clientConnection.ReadMessage<Envelope>();
+                LogAs(LogLevel.Info, "Received first envelope");
                 EstablishConnection(firstEnvelope);
                 LogAs(LogLevel.Verbose, "Connection established");
             }
@@ -94,6 +97,12 @@ public class ClientHandler
             {
                 terminateConnection = true;
                 LogAs(LogLevel.Error, $"Connection refused. {ex.Message}");
+            }
+            catch (Exception ex)
+            {
+                terminateConnection = true;
+                RaiseExceptionOccuredEvent(ex);
+                LogAs(LogLevel.Error, $"Exception occured in client handler. {ex.Message}");
             }
 
             while (!token.IsCancellationRequested && !terminateConnection)
@@ -168,7 +177,11 @@ public class ClientHandler
 
     private void RaiseConnectionClosedEvent()
     {
-        ConnectionClosed?.Invoke(this, EventArgs.Empty);
+        // Both the client loop and TerminateConnection close the connection; it is reported once.
+        if (Interlocked.Exchange(ref connectionClosedRaised, 1) == 0)
+        {
+            ConnectionClosed?.Invoke(this, EventArgs.Empty);
+        }
     }
 
     private void RaiseExceptionOccuredEvent(Exception ex)

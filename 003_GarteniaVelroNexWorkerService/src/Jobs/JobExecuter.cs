@@ -130,9 +130,9 @@ public class JobExecuter
                     // Cancellation during the delay throws out of the finally block and ends the
                     // loop task.
                     await Task.Delay(idleTimeBetweenJobRuns, cancellationToken);
-                    // Waits while the idle lock is held, polling every 25 ms, with the idle time
-                    // passed as its timeout.
-                    await ConditionAwaiter.WaitUntilAsync(() => !lockedInIdleState, idleTimeBetweenJobRuns, 25);
+                    // Waits while the idle lock is held, polling every 25 ms, however long that is,
+                    // unless the service is stopped.
+                    await ConditionAwaiter.WaitUntilAsync(() => !lockedInIdleState || cancellationToken.IsCancellationRequested, null, 25);
                 }
             }
         }

@@ -48,27 +48,31 @@ public class ApiConfigSaveRequestHandler : IEnvelopeHandler
         var configSaveRequest = messagePacker.UnpackAs<ApiConfigSaveRequest>(envelope.Message);
 
         var executer = ServiceResolver.ResolveRequired<JobExecuter>();
-        // If anything after this throws, the lock is never released, because the disengage call
-        // below is outside any finally.
+        // Released in the finally, so a failed save or ping does not keep jobs blocked.
         executer.EngageIdleLock(); // block jobs from executing
-        
-        SetConfigValues(configSaveRequest);
+        try
+        {
+            SetConfigValues(configSaveRequest);
 
-        // The ping is sent only once both connection values are present, using the newly saved
-        // values.
-        if (pendingConfig.IsComplete())
-        {
-            HealthPingSender.SendHealthAndVersionPing(pendingConfig);
+            // The ping is sent only once both connection values are present, using the newly saved
+            // values.
+            if (pendingConfig.IsComplete())
+            {
+                HealthPingSender.SendHealthAndVersionPing(pendingConfig);
+            }
+
+            var response = new ConfigSaveResponse
+            {
+                ResultType = RequestResultType.Success,
+                Messages = ["API-Verbindungsdaten erfolgreich gespeichert"],
+                AlreadyApplied = executer.CurrentState == JobExecutionState.Idle
+            };
+            return response;
         }
-        
-        var response = new ConfigSaveResponse
+        finally
         {
-            ResultType = RequestResultType.Success,
-            Messages = ["API-Verbindungsdaten erfolgreich gespeichert"],
-            AlreadyApplied = executer.CurrentState == JobExecutionState.Idle
-        };
-        executer.DisengageIdleLock(); // release jobs execution
-        return response;
+            executer.DisengageIdleLock(); // release jobs execution
+        }
     }
 
     private void SetConfigValues(ApiConfigSaveRequest configSaveRequest)

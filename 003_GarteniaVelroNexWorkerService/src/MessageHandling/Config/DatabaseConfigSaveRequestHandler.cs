@@ -48,20 +48,26 @@ public class DatabaseConfigSaveRequestHandler: IEnvelopeHandler
         var jobExecuter = ServiceResolver.ResolveRequired<JobExecuter>();
         
         // The idle lock is held while the values are written and the state is read, so
-        // AlreadyApplied reflects the state during the save. If SetConfigValues throws,
-        // DisengageIdleLock below is not reached.
+        // AlreadyApplied reflects the state during the save. It is released in the finally, also
+        // when SetConfigValues throws.
         jobExecuter.EngageIdleLock();
-        SetConfigValues(configSaveRequest);
-
-        var configResponse = new ConfigSaveResponse
+        try
         {
-            ResultType = RequestResultType.Success,
-            Messages = ["Datenbank-Verbindungsdaten erfolgreich gespeichert"],
-            AlreadyApplied = jobExecuter.CurrentState == JobExecutionState.Idle
-        };
-        
-        jobExecuter.DisengageIdleLock();
-        return configResponse;
+            SetConfigValues(configSaveRequest);
+
+            var configResponse = new ConfigSaveResponse
+            {
+                ResultType = RequestResultType.Success,
+                Messages = ["Datenbank-Verbindungsdaten erfolgreich gespeichert"],
+                AlreadyApplied = jobExecuter.CurrentState == JobExecutionState.Idle
+            };
+
+            return configResponse;
+        }
+        finally
+        {
+            jobExecuter.DisengageIdleLock();
+        }
     }
 
     private void SetConfigValues(DatabaseConfigSaveRequest configSaveRequest)

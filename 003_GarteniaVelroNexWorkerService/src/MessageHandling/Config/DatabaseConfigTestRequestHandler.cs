@@ -72,8 +72,9 @@ public class DatabaseConfigTestRequestHandler: IEnvelopeHandler
             });
 
         var odbcConnector = new Connector(configGetter);
-        // The opened connection is not closed here.
-        odbcConnector.Connection().Open();
+        // Only opening is tested; the connection is closed again when the method returns.
+        using var connection = odbcConnector.Connection();
+        connection.Open();
     }
     
     private ConfigCheckResult CheckDatabaseConfig(DatabaseConfigTestRequest configTestRequest)

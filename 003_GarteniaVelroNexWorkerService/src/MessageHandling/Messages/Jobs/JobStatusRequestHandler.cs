@@ -28,10 +28,10 @@ public class JobStatusRequestHandler : IEnvelopeHandler
 
     public EnvelopeHandlingResult Handle(Envelope envelope)
     {
-        // A second request before the queue empties adds three more jobs behind the ones that are
-        // left.
+        // A new request drops what is left of an unfinished transfer.
         if (envelope.Contains<JobStatusRequest>())
         {
+            jobs.Clear();
             jobs.Enqueue(ServiceResolver.ResolveRequired<BaseDataJob>());
             jobs.Enqueue(ServiceResolver.ResolveRequired<CustomerDataJob>());
             jobs.Enqueue(ServiceResolver.ResolveRequired<OrderDataJob>());
