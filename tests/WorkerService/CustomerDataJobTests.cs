@@ -20,6 +20,7 @@ public class CustomerDataJobTests
         var importedId = (string?)PortalRecord("addresses/delivery", "addresses", 1)!["erp_id"];
         Assert.Equal(["1"], Erp("SELECT ExtId FROM dba.ExtId WHERE ExtBez = 'ESALES.Address' AND IntId = ?", importedId!));
         Assert.Equal(["10001"], Erp("SELECT KndNr FROM dba.LOrt WHERE LOrtId = ?", importedId!));
+        Assert.Equal(["Max Lindner"], Erp("SELECT Ansprech FROM dba.AdrTelefon JOIN dba.LOrt ON AdrId = LoAdrId WHERE LOrtId = ?", importedId!));
         Assert.Contains("10001,10002", PortalErpIds("customers", "customers"));
         Assert.DoesNotContain("10003", PortalErpIds("customers", "customers"));
         Assert.Equal(["10001", "10002"], Erp("SELECT KndNr FROM dba.Kunde WHERE LastAnPortal IS NOT NULL AND PortalJN = 'J' ORDER BY KndNr"));

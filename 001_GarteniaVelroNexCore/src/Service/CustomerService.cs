@@ -183,7 +183,7 @@ public class CustomerService : Api.ICustomerService
                                                                   transmittedCustomersCriteria);
     }
 
-    private async Task TransmitCustomerUpdate(Customer customer, Action<Customer>? onFailure = null)
+    private async Task TransmitCustomerUpdate(Customer customer, Func<Customer, Task>? onFailure = null)
     {
         try
         {
@@ -207,7 +207,7 @@ public class CustomerService : Api.ICustomerService
         {
             // onFailure runs before the error is logged; callers use it to roll back work that
             // depended on the update succeeding.
-            onFailure?.Invoke(customer);
+            await (onFailure?.Invoke(customer) ?? Task.CompletedTask);
             var updateFailureEvent = Log.From(GetType())
                                         .As(LogLevel.Error)
                                         .Concerning("Kundendatenabgleich")
@@ -282,9 +282,8 @@ public class CustomerService : Api.ICustomerService
             logEventDispatcher?.Signal(storedEvent);
 
             // If the ERP ID cannot be written back to the portal, the callback deletes the
-            // just-imported ERP record and retries the update once more without a callback. The
-            // callback is an async lambda converted to Action, so TransmitCustomerUpdate does not
-            // await it and its exceptions are not caught here.
+            // just-imported ERP record and retries the update once more without a callback.
+            // TransmitCustomerUpdate awaits the callback.
             await TransmitCustomerUpdate(customer, async o =>
             {
                 RemoveStoredCustomer(o);

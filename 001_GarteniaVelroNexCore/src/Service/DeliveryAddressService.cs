@@ -184,9 +184,9 @@ namespace Gartenia.VelroNex.Core.Service
 
 		/// <summary>
 		/// Exceptions are never rethrown. A failure is logged as a warning and then handed to
-		/// onFailure with the address that was sent.
+		/// onFailure with the address that was sent, which is awaited.
 		/// </summary>
-		private async Task TransmitAddressUpdate(DeliveryAddress address, Action<DeliveryAddress?> onFailure = null)
+		private async Task TransmitAddressUpdate(DeliveryAddress address, Func<DeliveryAddress?, Task> onFailure = null)
 		{
 			try
 			{
@@ -203,7 +203,7 @@ namespace Gartenia.VelroNex.Core.Service
 			{
 				var failMessage = Log.From(GetType()).As(LogLevel.WARN).Concerning("Adressdatenabgleich").Stating($"Der Lieferort mit der Bezeichnung '{address.Name}' konnte im Portal nicht aktualisiert werden. {exception.Message}").With("Talvalix ID", address.ErpId).AsReportableWith("Sofern Fehler während der API-Kommunikation aufgetreten sind, beheben Sie diese wenn möglich.").Raise();
 				this.logEventDispatcher?.Signal(failMessage);
-				onFailure?.Invoke(address);
+				await (onFailure?.Invoke(address) ?? Task.CompletedTask);
 			}
 		}
 

@@ -60,6 +60,7 @@ public class OrderService : IOrderService
             if (string.IsNullOrEmpty(eSalesOrderStub.ErpId))
             {
                 await ProcessESalesOrderStubWithoutErpId(eSalesOrderStub);
+                progressReporter?.Step();
                 continue;
             }
 
@@ -67,8 +68,6 @@ public class OrderService : IOrderService
                 .Stating("Der Auftrag wurde übersprungen, da er bereits eine Talvalix ID besitzt.")
                 .With("Portal ID", eSalesOrderStub.Id).With("Talvalix ID", eSalesOrderStub.ErpId).Raise();
             logEventDispatcher?.Signal(logEvent2);
-            // Only skipped stubs advance the progress reporter, so progress can stay below the
-            // total set above.
             progressReporter?.Step();
         }
     }

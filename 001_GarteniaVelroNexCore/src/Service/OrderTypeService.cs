@@ -53,8 +53,8 @@ public class OrderTypeService : IOrderTypeService
                     try
                     {
                         // The id is set on the object from the list that was loaded once. A later
-                        // portal order type with the same code sees HasValue and is skipped, even
-                        // if Store failed after this assignment.
+                        // portal order type with the same code sees HasValue and is skipped; if
+                        // Store fails, the id is taken back so that a later one can be linked.
                         talvalixOrderType.Id = eSalesOrderType.Id;
                         talvalixOrderTypeRepository.Store(talvalixOrderType);
                         LogEvent logEvent = Log.From(GetType()).As(LogLevel.Info).Concerning("Stammdatenabgleich").Stating("Die Auftragsart wurde erfolgreich in Talvalix referenziert.").With("Talvalix OrderType", talvalixOrderType.ErpId).With("Portal OrderType", eSalesOrderType.Id).Raise();
@@ -62,6 +62,7 @@ public class OrderTypeService : IOrderTypeService
                     }
                     catch (Exception ex)
                     {
+                        talvalixOrderType.Id = null;
                         LogEvent logEvent = Log.From(GetType()).As(LogLevel.Error).Concerning("Stammdatenabgleich").Stating($"Die Auftragsart '{eSalesOrderType.Code}' konnte nicht in Talvalix referenziert werden. {ex.Message}").With("Talvalix OrderType", talvalixOrderType.ErpId).With("Portal OrderType", eSalesOrderType.Id).Raise();
                         logEventDispatcher?.Signal(logEvent);
                     }

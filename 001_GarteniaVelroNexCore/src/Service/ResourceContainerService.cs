@@ -94,11 +94,11 @@ namespace Gartenia.VelroNex.Core.Service
             foreach (Container deletedResourceContainer in talvalixAddressContainerListWithoutDeliveryAddressResources)
             {
                 // Deleting in the portal comes before unlinking in the ERP; DeleteESalesResource
-                // logs failures itself and does not rethrow, so the link is removed even when the
-                // portal delete failed.
+                // logs failures itself and does not rethrow, and the link is kept when the portal
+                // delete failed, so a later run tries again.
                 tasks.Add(Task.Run(async () => {
-                    await DeleteESalesResource(deletedResourceContainer);
-                    containerResourceRepository.UnlinkExternalReference(deletedResourceContainer);
+                    if (await DeleteESalesResource(deletedResourceContainer))
+                        containerResourceRepository.UnlinkExternalReference(deletedResourceContainer);
 
                     progressReporter?.Step();
                     return;
@@ -146,9 +146,9 @@ namespace Gartenia.VelroNex.Core.Service
 
         /// <summary>
         /// Never throws: every failure after the retries is written to the log, so callers continue
-        /// with the next container.
+        /// with the next container. Returns whether the container was deleted.
         /// </summary>
-        private async Task DeleteESalesResource(Container eSalesResourceContainer)
+        private async Task<bool> DeleteESalesResource(Container eSalesResourceContainer)
         {
             LogEvent logEvent = Log.From(GetType())
                 .As(LogLevel.Information)
@@ -164,6 +164,7 @@ namespace Gartenia.VelroNex.Core.Service
                 // Only RecoverableEndpointException triggers a retry, up to 5 attempts; any other
                 // exception fails at once.
                 await TaskBatchExecuter.RetryOnExceptionAsync<RecoverableEndpointException>(5, () =>  resourceContainerConnector.Delete(eSalesResourceContainer), TaskBatchExecuter.DefaultDelayPerAttempt);
+                return true;
             }
             catch (Exception ex)
             {
@@ -176,6 +177,7 @@ namespace Gartenia.VelroNex.Core.Service
                     .Raise();
 
                 logEventDispatcher?.Signal(logError);
+                return false;
             }
         }
 

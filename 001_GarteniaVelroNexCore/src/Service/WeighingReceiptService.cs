@@ -112,10 +112,10 @@ namespace Gartenia.VelroNex.Core.Service
             foreach (WeighingReceipt deletedWeighingReceipt in deletedWeighingReceipts)
             { /* foreach */
                 tasks.Add(Task.Run(async () => {
-                    await RemoveTransmittedWeighingReceipt(deletedWeighingReceipt);
-                    // Runs even if the delete failed, because RemoveTransmittedWeighingReceipt
-                    // logs failures and does not rethrow.
-                    weighingReceiptRepository.UnlinkExternalReference(deletedWeighingReceipt);
+                    // RemoveTransmittedWeighingReceipt logs failures and does not rethrow; the local
+                    // reference is kept when the delete failed, so a later run tries again.
+                    if (await RemoveTransmittedWeighingReceipt(deletedWeighingReceipt))
+                        weighingReceiptRepository.UnlinkExternalReference(deletedWeighingReceipt);
                     progressReporter?.Step();
                 }));
                 
@@ -183,9 +183,9 @@ namespace Gartenia.VelroNex.Core.Service
 
             /// <summary>
             /// Deletes a receipt from the portal by its portal Id; errors are logged and swallowed
-            /// so callers keep going.
+            /// so callers keep going. Returns whether the receipt was deleted.
             /// </summary>
-            private async Task RemoveTransmittedWeighingReceipt(WeighingReceipt eSalesWeighingReceipt)
+            private async Task<bool> RemoveTransmittedWeighingReceipt(WeighingReceipt eSalesWeighingReceipt)
             { /* RemoveTransmittedWeighingReceipt */
                 LogEvent infoLogEvent = Log.From(GetType()).As(LogLevel.Information).Concerning("Wiegescheindatenabgleich").
                     Stating($"Der Wiegeschein wird gelöscht, da er in Talvalix nicht mehr vorhanden ist.").
@@ -198,6 +198,7 @@ namespace Gartenia.VelroNex.Core.Service
                 { /* try */
                     await TaskBatchExecuter.RetryOnExceptionAsync<RecoverableEndpointException>(RecoverableEndpointAttempts,
                         () => weighingReceiptApiConnector.Delete(eSalesWeighingReceipt), TaskBatchExecuter.DefaultDelayPerAttempt);
+                    return true;
                 } /* try */
                 catch (Exception exception)
                 { /* catch */ 
@@ -208,6 +209,7 @@ namespace Gartenia.VelroNex.Core.Service
                         Raise();
 
                     logEventDispatcher?.Signal(errorLogEvent);
+                    return false;
                 } /* catch */
             } /* RemoveTransmittedWeighingReceipt */
             

@@ -274,7 +274,7 @@ namespace Gartenia.VelroNex.Core.Talvalix
             CommandBuilder cb = CommandBuilder.CreateWithQuery(ReturningInsertStatementBuilder.Build("INSERT INTO " + principalCode + ".AdrTelefon (AdrId,BAnrede,Ansprech,Telefon,Email) VALUES (?,?,?,?,?);", "AdrTelId"), connection);
             cb.AddInt("@AdrId", baseAddressId);
             cb.AddVarChar("@BAnrede", address.Salutation ?? "");
-            cb.AddVarChar("@Ansprech", (address.Firstname + address.Lastname).Trim());
+            cb.AddVarChar("@Ansprech", (address.Firstname + " " + address.Lastname).Trim());
             cb.AddVarChar("@Telefon", address.Telephone ?? "");
             cb.AddVarChar("@Email", address.Email ?? "");
             databaseAdapter.Insert(cb.Command);
@@ -353,7 +353,7 @@ namespace Gartenia.VelroNex.Core.Talvalix
         }
         private string AddressContactSubquery()
         {
-            return "(SELECT TOP 1 AdrTelId FROM " + principalCode + ".AdrTelefon WHERE Adresse.AdrId = AdrTelefon.AdrId ORDER BY Adresse.AdrId ASC) AS FirstAdrTelId";
+            return "(SELECT TOP 1 AdrTelId FROM " + principalCode + ".AdrTelefon WHERE Adresse.AdrId = AdrTelefon.AdrId ORDER BY AdrTelefon.AdrTelId ASC) AS FirstAdrTelId";
         }
         public List<DeliveryAddress> GetAbandonedESalesReferences()
         {

@@ -231,7 +231,7 @@ namespace Gartenia.VelroNex.Core.Talvalix
 
         private void DeleteOrderReference(Order order)
         {
-            var commandBuilder = Odbc.CommandBuilder.CreateWithQuery($"DELETE FROM {principalCode}.ExtId WHERE ExtId.TableName = 'ConVg' AND ExtId.ExtId = ?", connection);
+            var commandBuilder = Odbc.CommandBuilder.CreateWithQuery($"DELETE FROM {principalCode}.ExtId WHERE ExtId.TableName = 'ConVg' AND ExtId.ExtBez = 'ESALES.Order' AND ExtId.ExtId = ?", connection);
             commandBuilder.AddVarChar("@ExtId", order.Id.ToString());
 
             dbAdapter.Delete(commandBuilder.Command);
@@ -314,9 +314,8 @@ namespace Gartenia.VelroNex.Core.Talvalix
 
         private String AddressContactSubquery()
         {
-            // The ORDER BY uses Adresse.AdrId, which is the same for every row in this subquery,
-            // so it does not decide which phone entry TOP 1 returns.
-            return $"(SELECT TOP 1 AdrTelId FROM {principalCode}.AdrTelefon WHERE Adresse.AdrId = AdrTelefon.AdrId ORDER BY Adresse.AdrId ASC) AS FirstAdrTelId";
+            // The first phone entry of the address, by its id.
+            return $"(SELECT TOP 1 AdrTelId FROM {principalCode}.AdrTelefon WHERE Adresse.AdrId = AdrTelefon.AdrId ORDER BY AdrTelefon.AdrTelId ASC) AS FirstAdrTelId";
         }
 
         private string PutContainerNumberSubquery()

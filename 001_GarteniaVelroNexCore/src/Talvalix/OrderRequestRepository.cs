@@ -197,7 +197,7 @@ namespace Gartenia.VelroNex.Core.Talvalix
 					.Concerning("Auftragsdaten Talvalix")
 					.Stating("Auftragsanfrage wurde gelöscht")
 					.With("Portal ID", orderRequest.Id)
-					.With("Talvalix ID", orderRequest.ErpId)
+					.With("Talvalix ID", id)
 					.Raise();
 				this.logEventDispatcher?.Signal(logEvent);
 			}
@@ -222,7 +222,7 @@ namespace Gartenia.VelroNex.Core.Talvalix
 		/// <returns>the internal order request id assuming one exists, or <code>null</code> otherwise</returns>
 		private string DetermineInternalOrderRequestIdByExternalId(string externalId)
 		{
-			var query = $"SELECT IntId FROM {this.principalCode}.ExtId WHERE ExtId = ? AND TableName = 'ConVgExt';";
+			var query = $"SELECT IntId FROM {this.principalCode}.ExtId WHERE ExtId = ? AND TableName = 'ConVgExt' AND ExtBez = 'ESALES.Order';";
 			var command = CommandBuilder.CreateWithQuery(query, this.connection);
 			command.AddChar("@ExtId", externalId);
 			return this.databaseAdapter.ReadFirstResultColumn(command.Command);

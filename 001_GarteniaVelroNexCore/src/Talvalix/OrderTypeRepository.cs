@@ -272,18 +272,18 @@ public class OrderTypeRepository : IOrderTypeRepository
     {
         var abandonedReferences = new List<OrderType>();
         // Each ERP id is quoted as an SQL literal with single quotes doubled. For example, O'K
-        // becomes 'O''K'. If there are no order types, the list is empty and "NOT IN ()" is
-        // produced.
+        // becomes 'O''K'. If there are no order types, the NOT IN condition is left out, so every
+        // reference is abandoned.
         var idList = GetAll().Select(o => "'" + o.ErpId?.Replace("'", "''") + "'").ToList();
         var ids = String.Join(",", idList);
+        var notInIds = idList.Count > 0 ? $" AND IntId NOT IN ({ids})" : "";
 
         var commandBuilder =
             CommandBuilder.CreateWithQuery($"SELECT IntId, ExtId FROM {principalCode}.ExtId " +
-                                           $"WHERE TableName = 'InitDb.ConVgAArtBez' AND ExtBez = 'ESALES.OrderType' AND IntId NOT IN ({ids});", connection);
+                                           $"WHERE TableName = 'InitDb.ConVgAArtBez' AND ExtBez = 'ESALES.OrderType'{notInIds};", connection);
 
-        // The reader is not disposed here. Its rows are mapped by hand instead of through the
-        // adapter.
-        var reader = commandBuilder.Command.ExecuteReader();
+        // Its rows are mapped by hand instead of through the adapter.
+        using var reader = commandBuilder.Command.ExecuteReader();
 
         while (reader.Read())
         {

@@ -206,15 +206,16 @@ public class UnitRepository : IUnitRepository
     {
         var abandonedReferences = new List<Unit>();
         // Each short code is quoted as an SQL literal with quotes doubled. An empty unit list
-        // produces "NOT IN ()".
+        // leaves the NOT IN condition out, so every reference is abandoned.
         var idList = GetAll().Select(u => "'" + u.Short?.Replace("'", "''") + "'").ToList();
         var ids = String.Join(",", idList);
+        var notInIds = idList.Count > 0 ? $" AND IntId NOT IN ({ids})" : "";
 
         var commandBuilder =
             CommandBuilder.CreateWithQuery($"SELECT IntId, ExtId FROM {principalCode}.ExtId " +
-                                           $"WHERE TableName = 'EinhDef' AND ExtBez = 'ESALES.Unit' AND IntId NOT IN ({ids});", connection);
+                                           $"WHERE TableName = 'EinhDef' AND ExtBez = 'ESALES.Unit'{notInIds};", connection);
         // The rows hold only IntId and ExtId, so they are mapped by hand.
-        var reader = commandBuilder.Command.ExecuteReader();
+        using var reader = commandBuilder.Command.ExecuteReader();
 
         while (reader.Read())
         {

@@ -99,8 +99,8 @@ public abstract class DatabaseAdapter<TEntity> : IDatabaseAdapter<IDbCommand, TE
         SetTransactionToCommand(command);
         try
         {
-            // The reader is never disposed here. It stays open on the connection.
-            IDataReader dataReader = command.ExecuteReader();
+            // Disposed when the rows are read, so it does not stay open on the shared connection.
+            using IDataReader dataReader = command.ExecuteReader();
             while (dataReader.Read())
             {
                 try
@@ -161,7 +161,7 @@ public abstract class DatabaseAdapter<TEntity> : IDatabaseAdapter<IDbCommand, TE
         int num = 0;
         try
         {
-            IDataReader dataReader = command.ExecuteReader();
+            using IDataReader dataReader = command.ExecuteReader();
             while (dataReader.Read())
             {
                 num++;

@@ -45,15 +45,18 @@ public class Connector
             $@"UPDATE {principalName}.LOrt SET LastAnPortal = NULL WHERE LastAnPortal IS NOT NULL;",
             $@"UPDATE {principalName}.Kunde SET LastAnPortal = NULL WHERE LastAnPortal IS NOT NULL;"
         ];
-        // Runs every statement on the cached connection field, which stays null unless
-        // Connection() was called first.
+        // Runs every statement on the connection, which is created and opened first if needed.
         try
         {
+            var dbConnection = Connection();
+            if (dbConnection.State != ConnectionState.Open)
+                dbConnection.Open();
             // No transaction wraps the statements, so a failure part way leaves the earlier
             // deletes and updates applied.
             foreach (var query in queries)
             {
-                new OdbcCommand(query, connection as OdbcConnection).ExecuteNonQuery();
+                using var command = new OdbcCommand(query, dbConnection as OdbcConnection);
+                command.ExecuteNonQuery();
             }
         }
         catch (OdbcException ex)
