@@ -32,10 +32,7 @@ public abstract class JsonFileConfig<TConfig> : IConfigLoader, IConfigGetter, IC
 
     public void Save()
     {
-        if(loadingStrategy == ConfigLoadingStrategy.Lazy && config == null)
-        {
-            config = LoadConfigFromFile();
-        }
+        LoadIfLazyAndNotYetLoaded();
 
         var jsonCfg = JsonConvert.SerializeObject(config, Formatting.Indented);
         File.WriteAllText(jsonFilePath, jsonCfg);
@@ -44,10 +41,7 @@ public abstract class JsonFileConfig<TConfig> : IConfigLoader, IConfigGetter, IC
 
     public TKey GetConfigValue<TKey>(string configKey)
     {
-        if(loadingStrategy == ConfigLoadingStrategy.Lazy && config == null)
-        {
-            config = LoadConfigFromFile();
-        }
+        LoadIfLazyAndNotYetLoaded();
 
         var pInfo = typeof(TConfig).GetProperty(configKey);
         if (null == pInfo)
@@ -67,10 +61,7 @@ public abstract class JsonFileConfig<TConfig> : IConfigLoader, IConfigGetter, IC
             throw new KeyNotFoundException($"The given key '{configKey}' was not present in the config.");
         }
 
-        if(loadingStrategy == ConfigLoadingStrategy.Lazy && config == null)
-        {
-            config = LoadConfigFromFile();
-        }
+        LoadIfLazyAndNotYetLoaded();
 
         pInfo.SetValue(config, value);
         unsafedChanges = true;
@@ -82,6 +73,14 @@ public abstract class JsonFileConfig<TConfig> : IConfigLoader, IConfigGetter, IC
     }
 
     #region HELPERs ------------------------------------------------------------------
+    private void LoadIfLazyAndNotYetLoaded()
+    {
+        if(loadingStrategy == ConfigLoadingStrategy.Lazy && config == null)
+        {
+            config = LoadConfigFromFile();
+        }
+    }
+
     private TConfig LoadConfigFromFile()
     {
         var content = System.IO.File.ReadAllText(jsonFilePath);

@@ -8,25 +8,7 @@ namespace Gartenia.Util.Timing
         /// method returns, and an exception thrown by the condition is rethrown here.
         /// </summary>
         public static bool WaitUntil(Func<bool> condition, TimeSpan? timeout = null, int conditionCheckingIntervalMilliseconds = 25)
-        {
-            var cancellation = new CancellationTokenSource();
-            var conditionCheck = Task.Run(async () =>
-            {
-                while (!condition())
-                {
-                    await Task.Delay(conditionCheckingIntervalMilliseconds, cancellation.Token);
-                }
-            });
-
-            var timeoutCheck = Task.Run(async () => { await Task.Delay(timeout ?? Timeout.InfiniteTimeSpan, cancellation.Token); });
-
-            // WaitAny returns the array index, so 0 means conditionCheck finished first.
-            int taskCompleted = Task.WaitAny(conditionCheck, timeoutCheck);
-            cancellation.Cancel();
-            if (taskCompleted == 0)
-                conditionCheck.GetAwaiter().GetResult();
-            return taskCompleted == 0; // conditionCheck
-        }
+            => WaitUntilAsync(condition, timeout, conditionCheckingIntervalMilliseconds).GetAwaiter().GetResult();
 
         /// <summary>
         /// Same contract as WaitUntil, but awaits rather than blocking the calling thread.
