@@ -9,7 +9,6 @@ using Gartenia.VelroNex.Protocol.Messages.Connection;
 using Gartenia.VelroNex.Protocol.Messages.Logs;
 using Gartenia.VelroNex.Protocol.Messages.Signaling;
 using Gartenia.Util.Logging;
-using Transport_IPackingStrategy = Gartenia.VelroNex.Protocol.Transport.Api.IPackingStrategy<Gartenia.VelroNex.Protocol.Messages.Api.Message>;
 
 namespace Gartenia.VelroNex.Protocol.Documentation;
 
@@ -21,11 +20,11 @@ internal class Example
 
     private const string PIPE_NAME = "Gartenia.VelroNex.Svc.NamedPipe";
 
-    private readonly Transport_IPackingStrategy messagePacker = new JsonMessagePacker();
+    private readonly IPackingStrategy<Message> messagePacker = new JsonMessagePacker();
     
-    private readonly Transport.Api.IPackingStrategy<Envelope> envelopePacker = new JsonEnvelopePacker<Message>();
+    private readonly IPackingStrategy<Envelope> envelopePacker = new JsonEnvelopePacker<Message>();
     
-    private readonly Transport_IPackingStrategy envelopedMessagePacker;
+    private readonly IPackingStrategy<Message> envelopedMessagePacker;
 
     public Example()
     {

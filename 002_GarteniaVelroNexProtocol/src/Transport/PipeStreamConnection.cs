@@ -35,7 +35,7 @@ public class PipeStreamConnection<TMessage>: Api.IConnection<TMessage>
         // One message is exactly the bytes up to the pipe's message boundary; there is no length
         // prefix.
         var messageData = this.ReadMessageAsRawBytes();
-        return this.messagePacker.UnpackAs<T>(messageData.ToArray());
+        return this.messagePacker.UnpackAs<T>(messageData);
     }
 
     public void WriteMessage<T>(T message)
