@@ -53,7 +53,7 @@ namespace Gartenia.Util.Logging
 				}
 				else
 				{
-					globalContext.Add(key, value ?? "<?>");
+					globalContext.Add(key, value);
 				}
 			}
 		}

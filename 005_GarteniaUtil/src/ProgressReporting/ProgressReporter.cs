@@ -45,7 +45,7 @@ namespace Gartenia.Util.ProgressReporting
 			var old = CurrentSteps;
 			// Stepping past the total raises the total to match, so current never exceeds total.
 			// The total-changed event fires before the current-changed one.
-			if ((CurrentSteps = CurrentSteps + 1) > TotalSteps)
+			if (++CurrentSteps > TotalSteps)
 			{
 				SetTotalSteps(CurrentSteps);
 			}

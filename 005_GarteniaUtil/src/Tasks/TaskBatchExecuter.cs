@@ -38,7 +38,7 @@ namespace Gartenia.Util.Tasks
         /// </summary>
         public static Task<TResult> RetryOnExceptionAsync<TResult, TException>(int maxAttempts, Func<Task<TResult>> operation, TimeSpan[] delayPerAttempt) where TException : Exception
         {
-            return RetryOnExceptionAsync<TResult, TException>(maxAttempts, (failedAttempts) => CreateDelayForException(IncreasingDelayInSeconds(failedAttempts, delayPerAttempt)), operation);
+            return RetryOnExceptionAsync<TResult, TException>(maxAttempts, (failedAttempts) => CreateDelayForException(IncreasingDelay(failedAttempts, delayPerAttempt)), operation);
         }
 
         /// <summary>
@@ -75,7 +75,7 @@ namespace Gartenia.Util.Tasks
         /// <summary>
         /// Counts past the end of the table reuse its last entry. An empty table means no waiting.
         /// </summary>
-        private static TimeSpan IncreasingDelayInSeconds(int failedAttempts, TimeSpan[] delayPerAttempt)
+        private static TimeSpan IncreasingDelay(int failedAttempts, TimeSpan[] delayPerAttempt)
         {
             if (delayPerAttempt.Length == 0)
             {

@@ -37,7 +37,7 @@ namespace Gartenia.Util.Timing
 		{
             // Parsed with invariant culture so "1.5" reads the same everywhere. An unset or
             // unparsable value gives factor 1.
-            return double.TryParse(Environment.GetEnvironmentVariable(PlatformDependendTimeout.TIMEOUT_FACTOR_ENV_VAR_NAME) ?? "1", System.Globalization.NumberFormatInfo.InvariantInfo, out double fact) ? fact : 1;
+            return double.TryParse(Environment.GetEnvironmentVariable(TIMEOUT_FACTOR_ENV_VAR_NAME) ?? "1", System.Globalization.NumberFormatInfo.InvariantInfo, out double factor) ? factor : 1;
         }
     }
 }
