@@ -59,7 +59,7 @@ public abstract class DatabaseAdapter<TEntity> : IDatabaseAdapter<IDbCommand, TE
             int noResult = -1;
             // A null scalar is mapped to -1 and counts as "nothing inserted". A non-int scalar
             // fails the cast and is reported as a write error.
-            int insertedId = (int)(command.ExecuteScalar() ?? ((object)noResult));
+            int insertedId = (int)(command.ExecuteScalar() ?? noResult);
             if (insertedId == noResult)
             {
                 throw new TalvalixDBException("Es wurden keine Daten eingefügt (" + command.CommandText + ")");
@@ -95,7 +95,7 @@ public abstract class DatabaseAdapter<TEntity> : IDatabaseAdapter<IDbCommand, TE
     /// </summary>
     public List<TEntity> Read(IDbCommand command, IResultBuilder<TEntity> resultBuilder)
     {
-        List<TEntity> list = new List<TEntity>();
+        List<TEntity> results = new List<TEntity>();
         SetTransactionToCommand(command);
         try
         {
@@ -107,7 +107,7 @@ public abstract class DatabaseAdapter<TEntity> : IDatabaseAdapter<IDbCommand, TE
                 {
                     TEntity item = resultBuilder.Build(dataReader);
                     resultBuilder.Validate(item);
-                    list.Add(item);
+                    results.Add(item);
                 }
                 catch (ResultValidationException validationException)
                 {
@@ -124,7 +124,7 @@ public abstract class DatabaseAdapter<TEntity> : IDatabaseAdapter<IDbCommand, TE
             LogError($"Fehler beim Lesezugriff: '{readException.Message}' ({command.CommandText})");
         }
 
-        return list;
+        return results;
     }
 
     public int Update(IDbCommand command)
@@ -132,10 +132,10 @@ public abstract class DatabaseAdapter<TEntity> : IDatabaseAdapter<IDbCommand, TE
         SetTransactionToCommand(command);
         try
         {
-            int num = command.ExecuteNonQuery();
+            int affectedRows = command.ExecuteNonQuery();
             // Zero affected rows is only logged at debug level, not treated as an error. Callers
             // get the count back.
-            if (num == 0)
+            if (affectedRows == 0)
             {
                 LogEvent logEvent = Log.From(GetType()).As(LogLevel.Debug).Concerning("Talvalix Datenbank")
                     .Stating("Es wurden keine Daten aktualisiert (" + command.CommandText + ")")
@@ -143,7 +143,7 @@ public abstract class DatabaseAdapter<TEntity> : IDatabaseAdapter<IDbCommand, TE
                 logEventDispatcher?.Signal(logEvent);
             }
 
-            return num;
+            return affectedRows;
         }
         catch (Exception ex)
         {
@@ -158,13 +158,13 @@ public abstract class DatabaseAdapter<TEntity> : IDatabaseAdapter<IDbCommand, TE
     public int Count(IDbCommand command)
     {
         SetTransactionToCommand(command);
-        int num = 0;
+        int rowCount = 0;
         try
         {
             using IDataReader dataReader = command.ExecuteReader();
             while (dataReader.Read())
             {
-                num++;
+                rowCount++;
             }
         }
         catch (Exception ex)
@@ -172,7 +172,7 @@ public abstract class DatabaseAdapter<TEntity> : IDatabaseAdapter<IDbCommand, TE
             LogError($"Fehler beim Lesezugriff: '{ex.Message}' ({command.CommandText})");
         }
 
-        return num;
+        return rowCount;
     }
 
     public void Delete(IDbCommand command)

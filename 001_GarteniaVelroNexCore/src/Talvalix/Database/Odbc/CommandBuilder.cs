@@ -21,11 +21,11 @@ public class CommandBuilder
     {
         // The "as" cast yields null for a connection that is not an OdbcConnection, so the command
         // would then have no connection.
-        var Command = new OdbcCommand(query, connection as OdbcConnection);
+        var command = new OdbcCommand(query, connection as OdbcConnection);
 
         return new CommandBuilder
         {
-            Command = Command,
+            Command = command,
         };
     }
 
