@@ -57,34 +57,34 @@ public class ContainerBuilder : ResultBuilder<Container>, IResultBuilder<Contain
             return infoText;
         }
 
-        string text = BuildContainerDescription(reader);
+        string propertiesText = BuildContainerDescription(reader);
         if (infoText.Length <= 0)
         {
-            return text;
+            return propertiesText;
         }
 
-        return infoText + " (" + text + ")";
+        return infoText + " (" + propertiesText + ")";
     }
 
     private string BuildContainerDescription(IDataReader reader)
     {
-        string text = "Volumen " + GetFloat(reader, "ConTyp.Volumen")?.ToString() + ",";
+        string volumeText = "Volumen " + GetFloat(reader, "ConTyp.Volumen")?.ToString() + ",";
         // Only the value "J" counts as yes. Null or any other value gives "ohne".
         bool hasLid = GetString(reader, "ConTyp.DeckelJN") == "J";
         bool hasFlap = GetString(reader, "ConTyp.KlappeJN") == "J";
         bool hasDoor = GetString(reader, "ConTyp.TuerJN") == "J";
-        return text + (hasLid ? " mit Deckel," : " ohne Deckel,") + (hasFlap ? " mit Klappe," : " ohne Klappe,") + (hasDoor ? " mit Tür" : " ohne Tür");
+        return volumeText + (hasLid ? " mit Deckel," : " ohne Deckel,") + (hasFlap ? " mit Klappe," : " ohne Klappe,") + (hasDoor ? " mit Tür" : " ohne Tür");
     }
 
     private float? GetTonnage(IDataReader reader)
     {
-        float? num = GetFloat(reader, "ConTyp.LadeGew");
+        float? tonnage = GetFloat(reader, "ConTyp.LadeGew");
         // A load weight of 0 is treated as unknown, so the portal gets null instead of 0.
-        if (num == 0f)
+        if (tonnage == 0f)
         {
-            num = null;
+            tonnage = null;
         }
 
-        return num;
+        return tonnage;
     }
 }

@@ -75,24 +75,24 @@ public class CustomerBuilder : ResultBuilder<Customer>, IResultBuilder<Customer>
 
     private string BuildCompanyFromDataReader(IDataReader reader)
     {
-        string[] input = new string[3] {
+        string[] nameParts = new string[3] {
             GetString(reader, "Adresse.Name1") ?? "",
             GetString(reader, "Adresse.Name2") ?? "",
             GetString(reader, "Adresse.Name3") ?? ""
         };
         // Empty name parts still add separators. Trim removes them only at the ends, so a missing
         // middle name leaves a double space, for example "A  C".
-        return string.Join(" ", input).Trim();
+        return string.Join(" ", nameParts).Trim();
     }
 
     private string DetermineIsoAlpha2CountryCode(IDataReader reader)
     {
         // A missing country code defaults to "D". Codes are compared in upper case with spaces
         // trimmed.
-        string text = GetString(reader, "Adresse.LndKz")?.ToUpper().Trim() ?? "D";
+        string countryCode = GetString(reader, "Adresse.LndKz")?.ToUpper().Trim() ?? "D";
         string customerNumber = GetString(reader, "Kunde.KndNr");
         // An unsupported country throws a ResultValidationException. Read then logs the error and
         // skips only this customer.
-        return SupportedCountryMatcher.GetIsoAlpha2CodeForCandidate(text) ?? throw new ResultValidationException($"Der Ländercode '{text}' der Stammadresse des Kunden mit der Talvalix Kundennummer '{customerNumber}' wird nicht unterstützt (aktuell nur Deutschland - z.B.: 'DE')");
+        return SupportedCountryMatcher.GetIsoAlpha2CodeForCandidate(countryCode) ?? throw new ResultValidationException($"Der Ländercode '{countryCode}' der Stammadresse des Kunden mit der Talvalix Kundennummer '{customerNumber}' wird nicht unterstützt (aktuell nur Deutschland - z.B.: 'DE')");
     }
 }

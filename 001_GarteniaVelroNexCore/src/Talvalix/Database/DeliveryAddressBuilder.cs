@@ -57,7 +57,7 @@ public class DeliveryAddressBuilder : ResultBuilder<DeliveryAddress>, IResultBui
 
     public DeliveryAddress Build(IDataReader reader)
     {
-        var address = new DeliveryAddress
+        return new DeliveryAddress
         {
             Id = GetStringAsInt(reader, "AddressIds.ExtId"),
             CustomerId = GetStringAsInt(reader, "CustomerIds.ExtId"),
@@ -87,8 +87,6 @@ public class DeliveryAddressBuilder : ResultBuilder<DeliveryAddress>, IResultBui
             AccessHeightCm = GetAccessHeight(reader), // -> MaxHoehe
             Description = GetString(reader, "LOrt.InfoText") // -> InfoText
         };
-
-        return address;
     }
 
     private double? GetAccessHeight(IDataReader reader)

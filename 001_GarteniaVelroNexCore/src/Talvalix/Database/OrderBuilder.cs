@@ -295,7 +295,7 @@ public class OrderBuilder : ResultBuilder<Order>, IResultBuilder<Order>
     {
         // Always two entries: order placed, then the mapped current status, which may be null and
         // has no timestamp.
-        var historyStatus = new List<HistoryStatus>
+        return new List<HistoryStatus>
         {
             new HistoryStatus
             {
@@ -309,7 +309,6 @@ public class OrderBuilder : ResultBuilder<Order>, IResultBuilder<Order>
                     MapStatusCode(reader) // erledigt (quasi möglich von [CVgStatus == 6], [CVgStatus == E1 bzw LfsNr != null]
             }
         };
-        return historyStatus;
     }
 
     private StatusCode? MapStatusCode(IDataReader reader) =>

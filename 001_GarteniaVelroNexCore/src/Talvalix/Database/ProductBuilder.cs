@@ -78,9 +78,9 @@ public class ProductBuilder : ResultBuilder<Gartenia.ESales.ApiConnector.Models.
             Description = this.GetString(reader, "Sorte.FormTxt") ?? "",
             AvalId = this.DetermineAvalId(reader),
             // Product.
-            UnitId = this.GetStringAsInt(reader, "UnitIds.ExtId") is var unitId and not null ? unitId : null,
+            UnitId = this.GetStringAsInt(reader, "UnitIds.ExtId"),
             // Wastetype.
-            AVV = this.GetString(reader, "Sorte.EakNr") ?? null,
+            AVV = this.GetString(reader, "Sorte.EakNr"),
         };
 
     /// <summary>
@@ -97,7 +97,7 @@ public class ProductBuilder : ResultBuilder<Gartenia.ESales.ApiConnector.Models.
             Description = this.GetString(reader, "Sorte.FormTxt") ?? "",
             AvalId = this.DetermineAvalId(reader),
             // Product.
-            UnitId = this.GetStringAsInt(reader, "UnitIds.ExtId") is var unitId and not null ? unitId : null,
+            UnitId = this.GetStringAsInt(reader, "UnitIds.ExtId"),
             // Bulkgood.
             Category = this.MapBulkgoodCategory(reader),
         };

@@ -32,6 +32,6 @@ public class UnitBuilder : ResultBuilder<Gartenia.ESales.ApiConnector.Models.Cat
             Id = this.GetStringAsInt(reader, "UnitIds.ExtId"),
             Short = this.GetString(reader, "EinhDef.Einh"),
             Description = this.GetString(reader, "EinhDef.Bez") ?? "",
-            AvalId = this.GetString(reader, "EinhDef.AvalID") ?? null,
+            AvalId = this.GetString(reader, "EinhDef.AvalID"),
         };
 }
