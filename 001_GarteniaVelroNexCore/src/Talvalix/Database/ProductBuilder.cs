@@ -9,8 +9,8 @@ namespace Gartenia.VelroNex.Core.Talvalix.Database;
 ///     Handles the rendering for both - wastetypes and bulkgoods -,
 ///     depending on the given flags in the Talvalix product settings.
 /// </summary>
-public class ProductBuilder : ResultBuilder<Gartenia.ESales.ApiConnector.Models.Catalog.Product>,
-    IResultBuilder<Gartenia.ESales.ApiConnector.Models.Catalog.Product>
+public class ProductBuilder : ResultBuilder<Product>,
+    IResultBuilder<Product>
 {
     /// <summary>
     ///     List of selected fields to be retrieved from database.
@@ -54,11 +54,11 @@ public class ProductBuilder : ResultBuilder<Gartenia.ESales.ApiConnector.Models.
     /// <exception cref="ResultValidationException">
     ///     Thrown if product could not be build by detection.
     /// </exception>
-    public Gartenia.ESales.ApiConnector.Models.Catalog.Product Build(IDataReader reader)
+    public Product Build(IDataReader reader)
         => this.DetectProductType(reader) switch {
             ItemType.Bulkgood => this.BuildBulkgood(reader),
             ItemType.Wastetype => this.BuildWastetype(reader),
-            _ => throw new Gartenia.VelroNex.Core.Talvalix.Database.ResultValidationException(
+            _ => throw new ResultValidationException(
                 message: $"Der Produkttyp für die Sorte mit der Sortennummer '{this.GetString(reader, "Sorte.SrtNr")}' konnte nicht ermittelt werden.",
                 hint: "Markieren Sie die Sorte entsprechend zur Beseitigung oder Verwertung und hinterlegen Sie eine gültige AVV-Nummer, sofern es sich um eine Abfallfraktion handelt."
             )

@@ -54,7 +54,7 @@ public abstract class ResultBuilder<TResult>
         }
         catch (Exception e)
         {
-            throw new Gartenia.VelroNex.Core.Talvalix.Database.TalvalixDBException($"{e.Message} (Betroffenes Datenbankfeld: '{field}')", e);
+            throw new TalvalixDBException($"{e.Message} (Betroffenes Datenbankfeld: '{field}')", e);
         }
     }
 
@@ -76,7 +76,7 @@ public abstract class ResultBuilder<TResult>
         }
         catch (Exception e)
         {
-            throw new Gartenia.VelroNex.Core.Talvalix.Database.TalvalixDBException($"{e.Message} (Betroffenes Datenbankfeld: '{field}')", e);
+            throw new TalvalixDBException($"{e.Message} (Betroffenes Datenbankfeld: '{field}')", e);
         }
     }
 
@@ -98,7 +98,7 @@ public abstract class ResultBuilder<TResult>
         }
         catch (Exception e)
         {
-            throw new Gartenia.VelroNex.Core.Talvalix.Database.TalvalixDBException($"{e.Message} (Betroffenes Datenbankfeld: '{field}')", e);
+            throw new TalvalixDBException($"{e.Message} (Betroffenes Datenbankfeld: '{field}')", e);
         }
     }
 
@@ -119,7 +119,7 @@ public abstract class ResultBuilder<TResult>
         }
         catch (Exception e)
         {
-            throw new Gartenia.VelroNex.Core.Talvalix.Database.TalvalixDBException($"{e.Message} (Betroffenes Datenbankfeld: '{field}')", e);
+            throw new TalvalixDBException($"{e.Message} (Betroffenes Datenbankfeld: '{field}')", e);
         }
     }
 
@@ -141,7 +141,7 @@ public abstract class ResultBuilder<TResult>
         }
         catch (Exception e)
         {
-            throw new Gartenia.VelroNex.Core.Talvalix.Database.TalvalixDBException($"{e.Message} (Betroffenes Datenbankfeld: '{field}')", e);
+            throw new TalvalixDBException($"{e.Message} (Betroffenes Datenbankfeld: '{field}')", e);
         }
     }
 
@@ -162,7 +162,7 @@ public abstract class ResultBuilder<TResult>
         }
         catch (Exception e)
         {
-            throw new Gartenia.VelroNex.Core.Talvalix.Database.TalvalixDBException($"{e.Message} (Betroffenes Datenbankfeld: '{field}')", e);
+            throw new TalvalixDBException($"{e.Message} (Betroffenes Datenbankfeld: '{field}')", e);
         }
     }
 
@@ -183,7 +183,7 @@ public abstract class ResultBuilder<TResult>
         }
         catch (Exception e)
         {
-            throw new Gartenia.VelroNex.Core.Talvalix.Database.TalvalixDBException($"{e.Message} (Betroffenes Datenbankfeld: '{field}')", e);
+            throw new TalvalixDBException($"{e.Message} (Betroffenes Datenbankfeld: '{field}')", e);
         }
     }
 
@@ -205,7 +205,7 @@ public abstract class ResultBuilder<TResult>
         }
         catch (Exception e)
         {
-            throw new Gartenia.VelroNex.Core.Talvalix.Database.TalvalixDBException($"{e.Message} (Betroffenes Datenbankfeld: '{field}')", e);
+            throw new TalvalixDBException($"{e.Message} (Betroffenes Datenbankfeld: '{field}')", e);
         }
     }
 
@@ -242,7 +242,7 @@ public abstract class ResultBuilder<TResult>
         }
         catch (Exception e)
         {
-            throw new Gartenia.VelroNex.Core.Talvalix.Database.TalvalixDBException($"{e.Message} (Betroffenes Datenbankfeld: '{field}')", e);
+            throw new TalvalixDBException($"{e.Message} (Betroffenes Datenbankfeld: '{field}')", e);
         }
     }
 

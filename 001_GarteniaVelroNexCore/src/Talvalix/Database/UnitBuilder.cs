@@ -7,7 +7,7 @@ namespace Gartenia.VelroNex.Core.Talvalix.Database;
 /// <summary>
 ///     Builder for unit results from database queries.
 /// </summary>
-public class UnitBuilder : ResultBuilder<Gartenia.ESales.ApiConnector.Models.Catalog.Unit>, IResultBuilder<Gartenia.ESales.ApiConnector.Models.Catalog.Unit>
+public class UnitBuilder : ResultBuilder<Unit>, IResultBuilder<Unit>
 {
     /// <summary>
     ///     List of selected fields to be retrieved from database.
@@ -27,7 +27,7 @@ public class UnitBuilder : ResultBuilder<Gartenia.ESales.ApiConnector.Models.Cat
     /// </summary>
     /// <param name="reader">Database reader on active result set.</param>
     /// <returns>Unit.</returns>
-    public Gartenia.ESales.ApiConnector.Models.Catalog.Unit Build(IDataReader reader)
+    public Unit Build(IDataReader reader)
         => new() {
             Id = this.GetStringAsInt(reader, "UnitIds.ExtId"),
             Short = this.GetString(reader, "EinhDef.Einh"),

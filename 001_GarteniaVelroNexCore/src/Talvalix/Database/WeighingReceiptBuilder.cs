@@ -8,7 +8,7 @@ namespace Gartenia.VelroNex.Core.Talvalix.Database;
 ///     Builder for weighing receipt results from database queries.
 /// </summary>
 public class WeighingReceiptBuilder : ResultBuilder<WeighingReceipt>,
-    IResultBuilder<Gartenia.ESales.ApiConnector.Models.DisposalVerification.WeighingReceipt>
+    IResultBuilder<WeighingReceipt>
 {
     /// <summary>
     ///     List of selected fields to be retrieved from database.
@@ -50,7 +50,7 @@ public class WeighingReceiptBuilder : ResultBuilder<WeighingReceipt>,
     /// </summary>
     /// <param name="reader">Database reader on active result set.</param>
     /// <returns>Weighing Receipt.</returns>
-    public Gartenia.ESales.ApiConnector.Models.DisposalVerification.WeighingReceipt Build(IDataReader reader)
+    public WeighingReceipt Build(IDataReader reader)
         => new() {
             Id = this.GetStringAsInt(reader, "ExtId.ExtId"),
             ErpId = this.GetString(reader, "Wgs.WgsNr"),

@@ -6,7 +6,7 @@ namespace Gartenia.VelroNex.Core.Talvalix.Database.ResultValidator;
 /// <summary>
 /// Applied to products read from the database; currently the unit reference is its only check.
 /// </summary>
-public class ProductValidator : Api.IResultValidator<Product>
+public class ProductValidator : IResultValidator<Product>
 {
     public void Validate(Product product)
     {
