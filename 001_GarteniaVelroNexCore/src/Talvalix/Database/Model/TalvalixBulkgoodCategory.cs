@@ -19,16 +19,16 @@ public class TalvalixBulkgoodCategory
 
     public static BulkgoodCategory ToESalesBulkgoodCategory(string code)
     {
-        SrtGrpKz? colorCode = null;
+        SrtGrpKz? categoryCode = null;
         // Enum.TryParse matches member names, case-sensitively here. It also accepts numeric
         // strings such as "0", which would map to HW.
-        if(Enum.TryParse(code, out SrtGrpKz parsedColorCode))
+        if(Enum.TryParse(code, out SrtGrpKz parsedCategoryCode))
         {
-            colorCode = parsedColorCode;
+            categoryCode = parsedCategoryCode;
         }
 
         // Null, empty and unknown codes fall back to General instead of throwing.
-        return colorCode switch
+        return categoryCode switch
         {
             SrtGrpKz.HW => BulkgoodCategory.Hardwaste,
             SrtGrpKz.RM => BulkgoodCategory.Recycling,

@@ -30,15 +30,15 @@ public class TalvalixOrderType
     public static OrderTypeCode ToESalesOrderTypeCode(string code)
     {
         // As with the other mappings, a numeric string such as "1" also parses, here to H.
-        AArtKz? statusCode = null;
-        if(Enum.TryParse(code, out AArtKz parsedStatus))
+        AArtKz? orderTypeCode = null;
+        if(Enum.TryParse(code, out AArtKz parsedOrderType))
         {
-            statusCode = parsedStatus;
+            orderTypeCode = parsedOrderType;
         }
 
         // Unlike the bulk-good mapping, any unknown or missing code throws, so every Talvalix order
         // type must be listed here.
-        return statusCode switch
+        return orderTypeCode switch
         {
             AArtKz.S => OrderTypeCode.DisposalOrderRegular,
             AArtKz.H => OrderTypeCode.DisposalOrderSpecial,

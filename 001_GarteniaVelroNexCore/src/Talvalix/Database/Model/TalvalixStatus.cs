@@ -29,9 +29,9 @@ public class TalvalixStatus
     {
         CVgStatus? statusCode = null;
         // Numeric strings parse as well; for example "0" yields F.
-        if(Enum.TryParse(code, out CVgStatus parsedType))
+        if(Enum.TryParse(code, out CVgStatus parsedStatus))
         {
-            statusCode = parsedType;
+            statusCode = parsedStatus;
         }
 
         // Unknown or missing status codes throw a TalvalixException.
