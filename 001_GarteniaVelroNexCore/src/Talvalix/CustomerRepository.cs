@@ -45,14 +45,14 @@ namespace Gartenia.VelroNex.Core.Talvalix
 		public List<Customer> GetAllMatching(string filter)
 		{
 			CustomerBuilder customerBuilder = new CustomerBuilder();
-			string text = BuildDefaultSelectStatement(customerBuilder.Fields());
+			string commandText = BuildDefaultSelectStatement(customerBuilder.Fields());
 			if (filter.Length > 0)
 			{
-				text = text + " WHERE " + filter + ";";
+				commandText = commandText + " WHERE " + filter + ";";
 			}
 			try
 			{
-				CommandBuilder commandBuilder = CommandBuilder.CreateWithQuery(text, connection);
+				CommandBuilder commandBuilder = CommandBuilder.CreateWithQuery(commandText, connection);
 				return databaseAdapter.Read(commandBuilder.Command, customerBuilder);
 			}
 			catch (Exception ex)
@@ -64,9 +64,9 @@ namespace Gartenia.VelroNex.Core.Talvalix
 		public List<Customer> GetAllMatchingWithCombinedResults(string primaryQueryFilterString, string combineWithQueryFilterString)
 		{
 			CustomerBuilder customerBuilder = new CustomerBuilder();
-			string text = BuildDefaultSelectStatement(customerBuilder.Fields()) + " WHERE " + primaryQueryFilterString;
-			string text2 = BuildDefaultSelectStatement(customerBuilder.Fields()) + " WHERE " + combineWithQueryFilterString;
-			string commandText = text + " UNION " + text2 + ";";
+			string primaryQuerySql = BuildDefaultSelectStatement(customerBuilder.Fields()) + " WHERE " + primaryQueryFilterString;
+			string combineWithQuerySql = BuildDefaultSelectStatement(customerBuilder.Fields()) + " WHERE " + combineWithQueryFilterString;
+			string commandText = primaryQuerySql + " UNION " + combineWithQuerySql + ";";
 			try
 			{
 				CommandBuilder commandBuilder = CommandBuilder.CreateWithQuery(commandText, connection);
@@ -147,24 +147,24 @@ namespace Gartenia.VelroNex.Core.Talvalix
 		{
 			if (customer.Id.HasValue)
 			{
-				int? num = customer.Id;
+				int? portalId = customer.Id;
 				try
 				{
 					DeleteCustomerReference(customer);
 					customer.Id = null;
 					LogEvent subject = Log.From(GetType()).As(LogLevel.Debug).Concerning("Kundendaten Talvalix")
 						.Stating("Kundenreferenz in Talvalix erfolgreich gelöscht")
-						.With("Portal ID", num)
+						.With("Portal ID", portalId)
 						.Raise();
 					logEventDispatcher?.Signal(subject);
 				}
 				catch (Exception ex)
 				{
-					LogEvent subject2 = Log.From(GetType()).As(LogLevel.Error).Concerning("Kundendaten Talvalix")
-						.Stating($"Die Referenz für den Kunden mit der Portal ID '{num}' konnte nicht in Talvalix gelöscht werden. {ex.Message}")
-						.With("Portal ID", num)
+					LogEvent errorEvent = Log.From(GetType()).As(LogLevel.Error).Concerning("Kundendaten Talvalix")
+						.Stating($"Die Referenz für den Kunden mit der Portal ID '{portalId}' konnte nicht in Talvalix gelöscht werden. {ex.Message}")
+						.With("Portal ID", portalId)
 						.Raise();
-					logEventDispatcher?.Signal(subject2);
+					logEventDispatcher?.Signal(errorEvent);
 				}
 				return;
 			}
@@ -177,9 +177,9 @@ namespace Gartenia.VelroNex.Core.Talvalix
 			try
 			{
 				// The rows hold only the portal id, so the builder reads just that column.
-				CustomerBuilder aggregator = new CustomerBuilder(["ExtId.ExtId"]);
+				CustomerBuilder customerBuilder = new CustomerBuilder(["ExtId.ExtId"]);
 				CommandBuilder commandBuilder = CommandBuilder.CreateWithQuery($"SELECT ExtId FROM {principalCode}.Kunde RIGHT JOIN {principalCode}.ExtId ON Kunde.KndNr = ExtId.IntId WHERE ExtId.ExtBez = 'ESALES.Customer' AND (KndNr IS NULL OR PortalJN = 'N')", connection);
-				return databaseAdapter.Read(commandBuilder.Command, aggregator);
+				return databaseAdapter.Read(commandBuilder.Command, customerBuilder);
 			}
 			catch (Exception ex)
 			{

@@ -45,13 +45,13 @@ namespace Gartenia.VelroNex.Core.Talvalix
         //
         public virtual List<DeliveryAddress> GetAll()
         {
-            DeliveryAddressBuilder m = new DeliveryAddressBuilder();
-            m.SetResultValidator(new DeliveryAddressValidator());
-            string text = string.Format(@"SELECT {0}, {1} FROM {2}.LOrt JOIN {2}.Adresse JOIN {2}.Kunde ON LOrt.KndNr = Kunde.KndNr LEFT JOIN {2}.ExtId AS AddressIds ON LOrt.LOrtId = AddressIds.IntId AND AddressIds.TableName = 'LOrt' AND AddressIds.ExtBez = 'ESALES.Address' LEFT JOIN {2}.ExtId AS CustomerIds ON LOrt.KndNr = CustomerIds.IntId AND CustomerIds.TableName = 'Kunde' AND CustomerIds.ExtBez = 'ESALES.Customer' LEFT JOIN {2}.AdrTelefon ON AdrTelefon.AdrTelId = FirstAdrTelId", string.Join(",", m.Fields()), AddressContactSubquery(), principalCode);
+            DeliveryAddressBuilder builder = new DeliveryAddressBuilder();
+            builder.SetResultValidator(new DeliveryAddressValidator());
+            string sql = string.Format(@"SELECT {0}, {1} FROM {2}.LOrt JOIN {2}.Adresse JOIN {2}.Kunde ON LOrt.KndNr = Kunde.KndNr LEFT JOIN {2}.ExtId AS AddressIds ON LOrt.LOrtId = AddressIds.IntId AND AddressIds.TableName = 'LOrt' AND AddressIds.ExtBez = 'ESALES.Address' LEFT JOIN {2}.ExtId AS CustomerIds ON LOrt.KndNr = CustomerIds.IntId AND CustomerIds.TableName = 'Kunde' AND CustomerIds.ExtBez = 'ESALES.Customer' LEFT JOIN {2}.AdrTelefon ON AdrTelefon.AdrTelId = FirstAdrTelId", string.Join(",", builder.Fields()), AddressContactSubquery(), principalCode);
             try
             {
-                CommandBuilder cb = CommandBuilder.CreateWithQuery(text, connection);
-                return databaseAdapter.Read(cb.Command, m);
+                CommandBuilder cb = CommandBuilder.CreateWithQuery(sql, connection);
+                return databaseAdapter.Read(cb.Command, builder);
             }
             catch (Exception ex)
             {
@@ -60,17 +60,17 @@ namespace Gartenia.VelroNex.Core.Talvalix
         }
         public List<DeliveryAddress> GetAllMatching(string filter)
         {
-            DeliveryAddressBuilder m = new DeliveryAddressBuilder();
-            m.SetResultValidator(new DeliveryAddressValidator());
-            string text = string.Format(@"SELECT {0}, {1} FROM {2}.LOrt JOIN {2}.Adresse JOIN {2}.Kunde ON LOrt.KndNr = Kunde.KndNr JOIN {2}.ExtId AS CustomerIds ON LOrt.KndNr = CustomerIds.IntId AND CustomerIds.TableName = 'Kunde' AND CustomerIds.ExtBez = 'ESALES.Customer' LEFT JOIN {2}.ExtId AS AddressIds ON LOrt.LOrtId = AddressIds.IntId AND AddressIds.TableName = 'LOrt' AND AddressIds.ExtBez = 'ESALES.Address' LEFT JOIN {2}.AdrTelefon ON AdrTelefon.AdrTelId = FirstAdrTelId", string.Join(",", m.Fields()), AddressContactSubquery(), principalCode);
+            DeliveryAddressBuilder builder = new DeliveryAddressBuilder();
+            builder.SetResultValidator(new DeliveryAddressValidator());
+            string sql = string.Format(@"SELECT {0}, {1} FROM {2}.LOrt JOIN {2}.Adresse JOIN {2}.Kunde ON LOrt.KndNr = Kunde.KndNr JOIN {2}.ExtId AS CustomerIds ON LOrt.KndNr = CustomerIds.IntId AND CustomerIds.TableName = 'Kunde' AND CustomerIds.ExtBez = 'ESALES.Customer' LEFT JOIN {2}.ExtId AS AddressIds ON LOrt.LOrtId = AddressIds.IntId AND AddressIds.TableName = 'LOrt' AND AddressIds.ExtBez = 'ESALES.Address' LEFT JOIN {2}.AdrTelefon ON AdrTelefon.AdrTelId = FirstAdrTelId", string.Join(",", builder.Fields()), AddressContactSubquery(), principalCode);
             if (filter.Length > 0)
             {
-                text = text + " WHERE " + filter;
+                sql = sql + " WHERE " + filter;
             }
             try
             {
-                CommandBuilder cb = CommandBuilder.CreateWithQuery(text, connection);
-                return databaseAdapter.Read(cb.Command, m);
+                CommandBuilder cb = CommandBuilder.CreateWithQuery(sql, connection);
+                return databaseAdapter.Read(cb.Command, builder);
             }
             catch (Exception ex)
             {
@@ -79,14 +79,14 @@ namespace Gartenia.VelroNex.Core.Talvalix
         }
         public DeliveryAddress GetById(string id)
         {
-            DeliveryAddressBuilder m = new DeliveryAddressBuilder();
-            m.SetResultValidator(new DeliveryAddressValidator());
-            string text = string.Format(@"SELECT {0}, {1} FROM {2}.LOrt JOIN {2}.Adresse JOIN {2}.Kunde ON LOrt.KndNr = Kunde.KndNr LEFT JOIN {2}.ExtId AS AddressIds ON LOrt.LOrtId = AddressIds.IntId AND AddressIds.TableName = 'LOrt' AND AddressIds.ExtBez = 'ESALES.Address' LEFT JOIN {2}.ExtId AS CustomerIds ON LOrt.KndNr = CustomerIds.IntId AND CustomerIds.TableName = 'Kunde' AND CustomerIds.ExtBez = 'ESALES.Customer' LEFT JOIN {2}.AdrTelefon ON AdrTelefon.AdrTelId = FirstAdrTelId WHERE Adresse.AdrId = ?;", string.Join(",", m.Fields()), AddressContactSubquery(), principalCode);
+            DeliveryAddressBuilder builder = new DeliveryAddressBuilder();
+            builder.SetResultValidator(new DeliveryAddressValidator());
+            string sql = string.Format(@"SELECT {0}, {1} FROM {2}.LOrt JOIN {2}.Adresse JOIN {2}.Kunde ON LOrt.KndNr = Kunde.KndNr LEFT JOIN {2}.ExtId AS AddressIds ON LOrt.LOrtId = AddressIds.IntId AND AddressIds.TableName = 'LOrt' AND AddressIds.ExtBez = 'ESALES.Address' LEFT JOIN {2}.ExtId AS CustomerIds ON LOrt.KndNr = CustomerIds.IntId AND CustomerIds.TableName = 'Kunde' AND CustomerIds.ExtBez = 'ESALES.Customer' LEFT JOIN {2}.AdrTelefon ON AdrTelefon.AdrTelId = FirstAdrTelId WHERE Adresse.AdrId = ?;", string.Join(",", builder.Fields()), AddressContactSubquery(), principalCode);
             try
             {
-                CommandBuilder cb = CommandBuilder.CreateWithQuery(text, connection);
+                CommandBuilder cb = CommandBuilder.CreateWithQuery(sql, connection);
                 cb.AddVarChar("@AdrId", id);
-                return databaseAdapter.Read(cb.Command, m).SingleOrDefault();
+                return databaseAdapter.Read(cb.Command, builder).SingleOrDefault();
             }
             catch (Exception ex)
             {
@@ -140,12 +140,12 @@ namespace Gartenia.VelroNex.Core.Talvalix
                 {
                     if (DeliveryAddressExists(address.ErpId))
                     {
-                        int num = DetermineBaseAddressIdFromDeliveryAddress(address);
-                        DeleteAddressContactByBaseAddressId(num);
+                        int baseAddressId = DetermineBaseAddressIdFromDeliveryAddress(address);
+                        DeleteAddressContactByBaseAddressId(baseAddressId);
                         DeleteDeliveryAddress(address);
-                        if (BaseAddressExists(num))
+                        if (BaseAddressExists(baseAddressId))
                         {
-                            DeleteBaseAddressById(num);
+                            DeleteBaseAddressById(baseAddressId);
                         }
                     }
                     UnlinkExternalReference(address);
@@ -173,25 +173,24 @@ namespace Gartenia.VelroNex.Core.Talvalix
         }
         public void UnlinkExternalReference(DeliveryAddress address)
         {
-            int? id = address.Id;
-            if (id.HasValue)
+            if (address.Id.HasValue)
             {
-                int? id2 = address.Id;
+                int? portalId = address.Id;
                 try
                 {
                     DeleteAddressReference(address);
                     address.Id = null;
                     LogEvent logEvent = Log.From(GetType()).As(LogLevel.Info).Concerning("Stammdaten Talvalix")
                         .Stating("Referenz auf Lieferort in Talvalix erfolgreich gelöscht")
-                        .With("Portal ID", id2)
+                        .With("Portal ID", portalId)
                         .Raise();
                     logEventDispatcher?.Signal(logEvent);
                 }
                 catch (Exception ex)
                 {
                     LogEvent errorEvent = Log.From(GetType()).As(LogLevel.Error).Concerning("Stammdaten Talvalix")
-                        .Stating($"Die Referenz für den Lieferort mit der Portal ID '{id2}' konnte nicht in Talvalix gelöscht werden. {ex.Message}")
-                        .With("Portal ID", id2)
+                        .Stating($"Die Referenz für den Lieferort mit der Portal ID '{portalId}' konnte nicht in Talvalix gelöscht werden. {ex.Message}")
+                        .With("Portal ID", portalId)
                         .Raise();
                     logEventDispatcher?.Signal(errorEvent);
                 }
@@ -297,12 +296,12 @@ namespace Gartenia.VelroNex.Core.Talvalix
         {
             CommandBuilder cb = CommandBuilder.CreateWithQuery("SELECT IntId FROM " + principalCode + ".ExtId WHERE ExtId = ? AND TableName = 'Kunde' AND ExtBez = 'ESALES.Customer';", connection);
             cb.AddVarChar("@ExtId", address.CustomerId.ToString());
-            string text = databaseAdapter.ReadFirstResultColumn(cb.Command);
-            if (text == null)
+            string customerErpId = databaseAdapter.ReadFirstResultColumn(cb.Command);
+            if (customerErpId == null)
             {
                 throw new TalvalixException($"Kunde mit der Portal ID '{address.CustomerId}' in Talvalix Referenztabelle nicht gefunden");
             }
-            return text;
+            return customerErpId;
         }
 
         
@@ -310,12 +309,12 @@ namespace Gartenia.VelroNex.Core.Talvalix
         {
             CommandBuilder cb = CommandBuilder.CreateWithQuery("SELECT LoAdrId FROM " + principalCode + ".LOrt WHERE LOrtId = ?;", connection);
             cb.AddInt("@LOrtId", int.Parse(address.ErpId));
-            string text = databaseAdapter.ReadFirstResultColumn(cb.Command);
-            if (text == null)
+            string baseAddressId = databaseAdapter.ReadFirstResultColumn(cb.Command);
+            if (baseAddressId == null)
             {
                 throw new TalvalixException("Stammadresse des Lieferortes (Talvalix ID '" + address.ErpId + "') in Talvalix nicht gefunden");
             }
-            return Convert.ToInt32(text);
+            return Convert.ToInt32(baseAddressId);
         }
         private void UpdateExistingAddress(DeliveryAddress address)
         {
@@ -357,12 +356,12 @@ namespace Gartenia.VelroNex.Core.Talvalix
         }
         public List<DeliveryAddress> GetAbandonedESalesReferences()
         {
-            DeliveryAddressBuilder m = new DeliveryAddressBuilder();
-            string text = string.Format(@"SELECT {0}, {1} FROM {2}.ExtId AS AddressIds LEFT JOIN {2}.LOrt ON CAST(LOrt.LOrtId AS CHAR) = AddressIds.IntId AND AddressIds.TableName = 'LOrt' AND AddressIds.ExtBez = 'ESALES.Address' LEFT JOIN {2}.Adresse LEFT JOIN {2}.Kunde ON LOrt.KndNr = Kunde.KndNr LEFT JOIN {2}.ExtId AS CustomerIds ON LOrt.KndNr = CustomerIds.IntId AND CustomerIds.TableName = 'Kunde' AND CustomerIds.ExtBez = 'ESALES.Customer' LEFT JOIN {2}.AdrTelefon ON AdrTelefon.AdrTelId = FirstAdrTelId WHERE AddressIds.ExtBez = 'ESALES.Address' AND AddressIds.ExtId IS NOT NULL AND LOrt.LOrtId IS NULL", string.Join(",", m.Fields()), AddressContactSubquery(), principalCode);
+            DeliveryAddressBuilder builder = new DeliveryAddressBuilder();
+            string sql = string.Format(@"SELECT {0}, {1} FROM {2}.ExtId AS AddressIds LEFT JOIN {2}.LOrt ON CAST(LOrt.LOrtId AS CHAR) = AddressIds.IntId AND AddressIds.TableName = 'LOrt' AND AddressIds.ExtBez = 'ESALES.Address' LEFT JOIN {2}.Adresse LEFT JOIN {2}.Kunde ON LOrt.KndNr = Kunde.KndNr LEFT JOIN {2}.ExtId AS CustomerIds ON LOrt.KndNr = CustomerIds.IntId AND CustomerIds.TableName = 'Kunde' AND CustomerIds.ExtBez = 'ESALES.Customer' LEFT JOIN {2}.AdrTelefon ON AdrTelefon.AdrTelId = FirstAdrTelId WHERE AddressIds.ExtBez = 'ESALES.Address' AND AddressIds.ExtId IS NOT NULL AND LOrt.LOrtId IS NULL", string.Join(",", builder.Fields()), AddressContactSubquery(), principalCode);
             try
             {
-                CommandBuilder cb = CommandBuilder.CreateWithQuery(text, connection);
-                return databaseAdapter.Read(cb.Command, m);
+                CommandBuilder cb = CommandBuilder.CreateWithQuery(sql, connection);
+                return databaseAdapter.Read(cb.Command, builder);
             }
             catch (Exception ex)
             {

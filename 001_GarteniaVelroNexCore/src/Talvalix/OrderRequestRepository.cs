@@ -65,8 +65,8 @@ namespace Gartenia.VelroNex.Core.Talvalix
 		public ESalesOrder GetById(string id)
 		{
 			var builder = new OrderRequestBuilder();
-			var query = String.Join(",", builder.Fields());
-			var orderRequestSelectQuery = $"SELECT {query} FROM {this.principalCode}.ConVgExt " +
+			var fieldList = String.Join(",", builder.Fields());
+			var orderRequestSelectQuery = $"SELECT {fieldList} FROM {this.principalCode}.ConVgExt " +
 				$"LEFT JOIN {this.principalCode}.ExtId AS OrderIds ON ConVgExt.CVgMsgId = OrderIds.IntId AND OrderIds.TableName = 'ConVgExt' AND OrderIds.ExtBez = 'ESALES.Order' " +
 				$"WHERE OrderIds.ExtId = ?;";
 			try
@@ -392,8 +392,7 @@ namespace Gartenia.VelroNex.Core.Talvalix
 			try
 			{
 				var command = CommandBuilder.CreateWithQuery(query, this.connection);
-				var orders = this.databaseAdapter.Read(command.Command, orderRequestBuilder);
-				return orders;
+				return this.databaseAdapter.Read(command.Command, orderRequestBuilder);
 			}
 			catch (Exception ex)
 			{

@@ -37,10 +37,10 @@ public class WeighingReceiptRepository : IWeighingReceiptRepository
     public virtual List<WeighingReceipt> GetAll()
     {
         WeighingReceiptBuilder weighingReceiptBuilder = new WeighingReceiptBuilder();
-        string text = BuildDefaultSelectStatement(weighingReceiptBuilder.Fields());
+        string commandText = BuildDefaultSelectStatement(weighingReceiptBuilder.Fields());
         try
         {
-            CommandBuilder commandBuilder = CommandBuilder.CreateWithQuery(text, connection);
+            CommandBuilder commandBuilder = CommandBuilder.CreateWithQuery(commandText, connection);
             return databaseAdapter.Read(commandBuilder.Command, weighingReceiptBuilder);
         }
         catch (Exception ex)
@@ -54,17 +54,17 @@ public class WeighingReceiptRepository : IWeighingReceiptRepository
     public List<WeighingReceipt> GetAllMatching(string filter)
     {
         WeighingReceiptBuilder weighingReceiptBuilder = new WeighingReceiptBuilder();
-        string text = BuildDefaultSelectStatement(weighingReceiptBuilder.Fields());
+        string commandText = BuildDefaultSelectStatement(weighingReceiptBuilder.Fields());
         // An empty filter leaves the default statement as it is. The filter is added to the SQL
         // text unchanged, so it has to be a valid condition on the joined tables.
         if (filter.Length > 0)
         {
-            text = text + " AND " + filter + ";";
+            commandText = commandText + " AND " + filter + ";";
         }
 
         try
         {
-            CommandBuilder commandBuilder = CommandBuilder.CreateWithQuery(text, connection);
+            CommandBuilder commandBuilder = CommandBuilder.CreateWithQuery(commandText, connection);
             return databaseAdapter.Read(commandBuilder.Command, weighingReceiptBuilder);
         }
         catch (Exception ex)
@@ -77,10 +77,10 @@ public class WeighingReceiptRepository : IWeighingReceiptRepository
     {
         WeighingReceiptBuilder weighingReceiptBuilder = new WeighingReceiptBuilder();
         // The default statement ends in a WHERE clause, so the extra condition is joined with AND.
-        string text = BuildDefaultSelectStatement(weighingReceiptBuilder.Fields()) + " AND Wgs.WgsNr = ?;";
+        string commandText = BuildDefaultSelectStatement(weighingReceiptBuilder.Fields()) + " AND Wgs.WgsNr = ?;";
         try
         {
-            CommandBuilder commandBuilder = CommandBuilder.CreateWithQuery(text, connection);
+            CommandBuilder commandBuilder = CommandBuilder.CreateWithQuery(commandText, connection);
             commandBuilder.AddChar("@WgsNr", id);
             // More than one matching row makes SingleOrDefault throw, and that exception comes
             // back as a TalvalixException. No match returns null.
@@ -144,8 +144,7 @@ public class WeighingReceiptRepository : IWeighingReceiptRepository
     /// </summary>
     public void UnlinkExternalReference(WeighingReceipt weighingReceipt)
     {
-        int? id = weighingReceipt.Id;
-        if (id.HasValue)
+        if (weighingReceipt.Id.HasValue)
         {
             int? portalId = weighingReceipt.Id;
             try
