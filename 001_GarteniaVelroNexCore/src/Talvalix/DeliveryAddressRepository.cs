@@ -289,7 +289,7 @@ namespace Gartenia.VelroNex.Core.Talvalix
             cb.AddDecimal("@MaxBreite", address.AccessWidthCm);
             cb.AddDecimal("@MaxHoehe", address.AccessHeightCm);
             cb.AddVarChar("@InfoText", address.Description ?? "");
-            cb.AddVarChar("@StellplatzJN", (address.StoringPositionType != default(DeliveryAddressType)) ? "N" : "J");
+            cb.AddVarChar("@StellplatzJN", (address.StoringPositionType != DeliveryAddressType.Public) ? "N" : "J");
             address.ErpId = databaseAdapter.Insert(cb.Command).ToString();
         }
         private string DetermineCustomerErpIdFromAddress(DeliveryAddress address)

@@ -68,7 +68,7 @@ namespace Gartenia.VelroNex.Core.Talvalix
             if (filter.Length > 0)
             {
                 sql += " WHERE " + filter;
-            };
+            }
 
             try
             {

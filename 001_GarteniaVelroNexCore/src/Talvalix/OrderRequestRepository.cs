@@ -305,7 +305,7 @@ namespace Gartenia.VelroNex.Core.Talvalix
 			createCommand.AddChar("@LoLfdNr", DetermineAddressNumberFromOrder(orderRequest, customerErpId));
 			createCommand.AddVarChar("@InfoText", orderRequest.CustomerNote);
 			createCommand.AddChar("@SrtNr", (orderRequest.Product as Item)?.ErpId);
-			createCommand.AddDecimal("@SrtMe", (double?)orderRequest.Product?.Amount);
+			createCommand.AddDecimal("@SrtMe", orderRequest.Product?.Amount);
 			createCommand.AddChar("@SrtEinh", orderRequest.Product?.UnitString);
 			createCommand.AddChar("@FremdKz", orderRequest.Reference);
 			createCommand.AddChar("@LoAnsprech", orderRequest.DeliveryAddress?.Lastname);
