@@ -93,19 +93,19 @@ public sealed class WindowsBackgroundService : BackgroundService
         // the config is complete.
         HealthPingSender.SendHealthAndVersionPing(appConfig);
 
-        var clientConnectratorTask = clientConnector.StartListeningAsync(stoppingToken);
+        var clientConnectorTask = clientConnector.StartListeningAsync(stoppingToken);
         LogAs(LogLevel.Info, "Client connector started listening");
 
         // Sets the ten-minute gap between job cycles, so each health ping also recurs about every
         // ten minutes.
-        var pingInterval = TimeSpan.FromMinutes(10);
+        var idleTimeBetweenJobRuns = TimeSpan.FromMinutes(10);
 
-        var jobsTask = jobExecuter.ExecuteJobLoop(pingInterval, stoppingToken);
+        var jobsTask = jobExecuter.ExecuteJobLoop(idleTimeBetweenJobRuns, stoppingToken);
         LogAs(LogLevel.Info, "Job scheduler started running");
 
         // Finishes only when both the listener and the job loop have ended. A fault in either one
         // surfaces through this task.
-        return Task.WhenAll(clientConnectratorTask, jobsTask);
+        return Task.WhenAll(clientConnectorTask, jobsTask);
     }
 
     // Notes about sending log events to ESales
@@ -278,8 +278,7 @@ public sealed class WindowsBackgroundService : BackgroundService
             .Single();
         using var resourceStream = assembly.GetManifestResourceStream(resourceName);
         using var reader = new StreamReader(resourceStream);
-        var gitHash = reader.ReadToEnd();
-        return gitHash;
+        return reader.ReadToEnd();
     }
 
     private static bool ConfigIsComplete()
