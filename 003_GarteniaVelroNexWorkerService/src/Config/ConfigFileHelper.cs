@@ -54,8 +54,7 @@ public class ConfigFileHelper
         using (var stream = assembly.GetManifestResourceStream(fullResourceName))
         using (var reader = new StreamReader(stream))
         {
-            var result = reader.ReadToEnd();
-            File.WriteAllText(targetPath, result);
+            File.WriteAllText(targetPath, reader.ReadToEnd());
         }
     }
 }

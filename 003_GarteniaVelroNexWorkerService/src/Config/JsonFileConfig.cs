@@ -12,7 +12,7 @@ public abstract class JsonFileConfig<TConfig> : IConfigLoader, IConfigGetter, IC
     private readonly string jsonFilePath;
     private readonly ConfigLoadingStrategy loadingStrategy;
     protected TConfig config;
-    protected bool unsafedChanges;
+    protected bool unsavedChanges;
 
     public JsonFileConfig(string jsonFilePath, ConfigLoadingStrategy loadingStrategy = ConfigLoadingStrategy.Eager)
     {
@@ -27,7 +27,7 @@ public abstract class JsonFileConfig<TConfig> : IConfigLoader, IConfigGetter, IC
     public void Load()
     {
         config = LoadConfigFromFile();
-        unsafedChanges = false;
+        unsavedChanges = false;
     }
 
     public void Save()
@@ -36,7 +36,7 @@ public abstract class JsonFileConfig<TConfig> : IConfigLoader, IConfigGetter, IC
 
         var jsonCfg = JsonConvert.SerializeObject(config, Formatting.Indented);
         File.WriteAllText(jsonFilePath, jsonCfg);
-        unsafedChanges = false;
+        unsavedChanges = false;
     }
 
     public TKey GetConfigValue<TKey>(string configKey)
@@ -64,12 +64,12 @@ public abstract class JsonFileConfig<TConfig> : IConfigLoader, IConfigGetter, IC
         LoadIfLazyAndNotYetLoaded();
 
         pInfo.SetValue(config, value);
-        unsafedChanges = true;
+        unsavedChanges = true;
     }
 
     public bool HasUnsavedChanges()
     {
-        return unsafedChanges;
+        return unsavedChanges;
     }
 
     #region HELPERs ------------------------------------------------------------------
@@ -83,7 +83,7 @@ public abstract class JsonFileConfig<TConfig> : IConfigLoader, IConfigGetter, IC
 
     private TConfig LoadConfigFromFile()
     {
-        var content = System.IO.File.ReadAllText(jsonFilePath);
+        var content = File.ReadAllText(jsonFilePath);
         return JsonConvert.DeserializeObject<TConfig>(content);
     }
     #endregion -------------------------------------------------------------------------

@@ -110,7 +110,7 @@ public class ServiceConfig : IServiceConfig
 
         // Bools become "True"/"False" via ToString, matching the literals Save translates to
         // "1"/"0".
-        desiredEntry.Value = value?.ToString() ?? null;
+        desiredEntry.Value = value?.ToString();
         // Marked even when the new value equals the old one, so any set call leads to a write
         // under OnlyChanged.
         desiredEntry.ChangedSinceLastLoad = true;
@@ -134,7 +134,7 @@ public class ServiceConfig : IServiceConfig
                 {
                     FalseLiteral => "0",
                     TrueLiteral => "1",
-                    _ => configEntry.Value?.ToString() ?? null
+                    _ => configEntry.Value
                 };
 
                 // The flag is cleared only after a successful update, so entries after a failed
