@@ -46,8 +46,7 @@ public class JobExecuter
     {
         // Runs the loop on a pool thread; returns once the token is cancelled or the loop throws
         // outside its catch.
-        var jobLoopTask = Task.Run(async () => await JobLoop(idleTimeBetweenJobRuns, cancellationToken), cancellationToken);
-        return jobLoopTask;
+        return Task.Run(async () => await JobLoop(idleTimeBetweenJobRuns, cancellationToken), cancellationToken);
     }
 
     public void EngageIdleLock() => lockedInIdleState = true;

@@ -11,13 +11,12 @@ public static class JobResultTypeEnumExtension
     /// </summary>
     public static Protocol.Messages.Jobs.JobResultType ToProtocolJobResultType(this WorkerService.Jobs.JobResultType resultType)
     {
-        var mapResultType = resultType switch
+        return resultType switch
         {
             JobResultType.Interrupt => Protocol.Messages.Jobs.JobResultType.Interrupt,
             JobResultType.Failure => Protocol.Messages.Jobs.JobResultType.Failure,
             _ => Protocol.Messages.Jobs.JobResultType.Success
         };
-        return mapResultType;
     }
 }
 

@@ -9,26 +9,22 @@ public class LastJobRunInfoFile
     {
         // BaseDirectory, not the working directory, which for a Windows service differs from the
         // install folder.
-        var executingAssemblyLocation = AppDomain.CurrentDomain.BaseDirectory;
-        return executingAssemblyLocation;
+        return AppDomain.CurrentDomain.BaseDirectory;
     }
 
     public static string BaseDataJobLastRunInfoFilePath()
     {
-        var filePath = Path.Combine(TargetFolderPath(), "BaseDataJobLastRunInfo.json");
-        return filePath;
+        return Path.Combine(TargetFolderPath(), "BaseDataJobLastRunInfo.json");
     }
 
     public static string CustomerDataJobLastRunInfoFilePath()
     {
-        var filePath = Path.Combine(TargetFolderPath(), "CustomerDataJobLastRunInfo.json");
-        return filePath;
+        return Path.Combine(TargetFolderPath(), "CustomerDataJobLastRunInfo.json");
     }
 
     public static string OrderDataJobLastRunInfoFilePath()
     {
-        var filePath = Path.Combine(TargetFolderPath(), "OrderDataJobLastRunInfo.json");
-        return filePath;
+        return Path.Combine(TargetFolderPath(), "OrderDataJobLastRunInfo.json");
     }
 
     /// <summary>

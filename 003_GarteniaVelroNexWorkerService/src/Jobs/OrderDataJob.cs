@@ -34,10 +34,10 @@ public class OrderDataJob : Job
 
             cancellationToken.ThrowIfCancellationRequested();
             var eSalesApiConnectorProvider = ServiceResolver.ResolveRequired<IGarteniaESalesApiConnectorProvider>();
-            var connection = await eSalesApiConnectorProvider.Get();
+            var eSalesApiConnector = await eSalesApiConnectorProvider.Get();
 
             cancellationToken.ThrowIfCancellationRequested();
-            var (orderApiConnector, configApiConnector, disposalVerificationApiConnector) = GetOrderDataApiConnectors(connection);
+            var (orderApiConnector, configApiConnector, disposalVerificationApiConnector) = GetOrderDataApiConnectors(eSalesApiConnector);
 
 
             cancellationToken.ThrowIfCancellationRequested();
@@ -73,7 +73,7 @@ public class OrderDataJob : Job
     }
 
     private void RunWeighingReceiptService(IWeighingReceiptRepository weighingReceiptRepository,
-                                           Gartenia.VelroNex.Core.ESales.Api.IWeighingReceiptApiConnector weighingReceiptApiConnector,
+                                           IWeighingReceiptApiConnector weighingReceiptApiConnector,
                                            CancellationToken cancellationToken,
                                            IProgressReporter? progressReporter = null)
     {
