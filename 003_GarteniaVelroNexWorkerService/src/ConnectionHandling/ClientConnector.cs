@@ -78,7 +78,7 @@ public class ClientConnector
 
     private Task TakeOnConnectionsAsync(CancellationToken stoppingToken)
     {
-        var task = Task.Run((async() =>
+        return Task.Run((async() =>
         {
             LogAs(LogLevel.Info, "Started listening for connections");
             while (!stoppingToken.IsCancellationRequested)
@@ -109,8 +109,6 @@ public class ClientConnector
             }
             LogAs(LogLevel.Info, "Stopped listening for connections");
         }), stoppingToken);
-
-        return task;
     }
 
     private void Handler_ConnectionClosed(object sender, EventArgs e)

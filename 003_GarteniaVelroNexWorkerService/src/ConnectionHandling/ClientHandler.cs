@@ -82,7 +82,7 @@ public class ClientHandler
 
     private Task Run(CancellationToken token)
     {
-        var task = Task.Run(() =>
+        return Task.Run(() =>
         {
             bool terminateConnection = false;
 
@@ -151,8 +151,6 @@ public class ClientHandler
             RaiseConnectionClosedEvent();
             LogAs(LogLevel.Info, "Connection terminated");
         }, token);
-
-        return task;
     }
 
     private void EstablishConnection(Envelope firstEnvelope)
