@@ -63,8 +63,8 @@ public class ApiConfigTestRequestHandler: IEnvelopeHandler
     [ExcludeFromCodeCoverage]
     protected virtual async Task<ApiResponse?> CheckAuth(string url, string apiToken)
     {
-        var dapAuthChecker = new GarteniaESalesApiAuthChecker();
-        var response = await dapAuthChecker
+        var authChecker = new GarteniaESalesApiAuthChecker();
+        var response = await authChecker
                 .WithUrl(url)
                 .WithApiToken(apiToken)
                 .CheckAuth(out _);
@@ -92,8 +92,7 @@ public class ApiConfigTestRequestHandler: IEnvelopeHandler
         }
         catch (Exception ex)
         {
-            var checkEx = ex.Message;
-            return ConfigCheckResult.Failure(checkEx);
+            return ConfigCheckResult.Failure(ex.Message);
         }
     }
 }

@@ -29,16 +29,16 @@ public class CheckConfigCompleteRequestHandler: IEnvelopeHandler
 
     public EnvelopeHandlingResult Handle(Envelope envelope)
     {
-        var responseEnvelope = new CheckConfigCompleteResponse
+        var response = new CheckConfigCompleteResponse
         {
             ResultType = pendingConfig.IsComplete() 
                         ? RequestResultType.Success 
                         : RequestResultType.NotReady
         };
 
-        var responseMessage = messagePacker.Pack(responseEnvelope);
-        var responseEnvelopeResult = Envelope.WithMessage<CheckConfigCompleteResponse>(responseMessage);
+        var responseMessage = messagePacker.Pack(response);
+        var responseEnvelope = Envelope.WithMessage<CheckConfigCompleteResponse>(responseMessage);
 
-        return new EnvelopeHandlingResult().Containing(responseEnvelopeResult);
+        return new EnvelopeHandlingResult().Containing(responseEnvelope);
     }
 }

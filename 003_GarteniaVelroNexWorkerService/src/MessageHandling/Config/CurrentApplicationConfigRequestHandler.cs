@@ -44,9 +44,9 @@ public class CurrentApplicationConfigRequestHandler : IEnvelopeHandler
             PendingConfigChanges = AreDifferent(pendingConfig, appliedConfig)
         };
 
-        var responseEnvelope = messagePacker.Pack(responseMessage);
-        var envelopeResponse = Envelope.WithMessage<CurrentApplicationConfigResponse>(responseEnvelope);
-        return new EnvelopeHandlingResult().Containing(envelopeResponse);
+        var packedData = messagePacker.Pack(responseMessage);
+        var responseEnvelope = Envelope.WithMessage<CurrentApplicationConfigResponse>(packedData);
+        return new EnvelopeHandlingResult().Containing(responseEnvelope);
     }
 
     /// <summary>
@@ -69,8 +69,8 @@ public class CurrentApplicationConfigRequestHandler : IEnvelopeHandler
 
         foreach (var key in configKeys)
         {
-            var pendingConfigValue = appliedConfig.GetConfigValue<string>(key) ?? "";
-            var appliedConfigValue = pendingConfig.GetConfigValue<string>(key) ?? "";
+            var appliedConfigValue = appliedConfig.GetConfigValue<string>(key) ?? "";
+            var pendingConfigValue = pendingConfig.GetConfigValue<string>(key) ?? "";
 
             // Returns at the first differing key; order does not affect the result.
             if(pendingConfigValue != appliedConfigValue) return true;

@@ -30,8 +30,8 @@ public class CurrentServiceExecutionConfigRequestHandler : IEnvelopeHandler
             ExecuteBaseDataJobWithNextCycle = serviceConfig.GetConfigValue<bool>("ExecuteBaseDataJobWithNextCycle")
         };
 
-        var responseEnvelope = messagePacker.Pack(responseMessage);
-        var envelopeResponse = Envelope.WithMessage<CurrentServiceExecutionConfigResponse>(responseEnvelope);
-        return new EnvelopeHandlingResult().Containing(envelopeResponse);
+        var packedData = messagePacker.Pack(responseMessage);
+        var responseEnvelope = Envelope.WithMessage<CurrentServiceExecutionConfigResponse>(packedData);
+        return new EnvelopeHandlingResult().Containing(responseEnvelope);
     }
 }

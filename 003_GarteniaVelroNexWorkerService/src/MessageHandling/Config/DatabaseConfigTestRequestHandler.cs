@@ -88,8 +88,7 @@ public class DatabaseConfigTestRequestHandler: IEnvelopeHandler
         }
         catch (Exception ex)
         {
-            var checkEx = ex.Message;
-            return ConfigCheckResult.Failure(checkEx);
+            return ConfigCheckResult.Failure(ex.Message);
         }
     }
 }

@@ -41,13 +41,11 @@ namespace Gartenia.VelroNex.WorkerService.MessageHandling.Messages.Signaling
                 ExecuteJobs = serviceConfig.GetConfigValue<bool>("ExecuteJobs")
             };
 
-            byte[] response_bytes = this.messagePacker.Pack(response);
+            var packedData = messagePacker.Pack(response);
 
-            var responseEnvelope = Envelope.WithMessage<CurrentServiceExecutionConfigResponse>(response_bytes);
+            var responseEnvelope = Envelope.WithMessage<CurrentServiceExecutionConfigResponse>(packedData);
 
-            var result = new EnvelopeHandlingResult().Containing(responseEnvelope);
-
-            return result;
+            return new EnvelopeHandlingResult().Containing(responseEnvelope);
         }
     }
 }
