@@ -82,11 +82,11 @@ public class ESalesJobReportSender : IJobReportSender
             }
             catch (Exception exception)
             {
-                var requestException =
+                var errorEvent =
                     Log.From(GetType()).As(LogLevel.Error).Concerning("Job Report")
                         .Stating($"Abrufen des Fehlerberichtes für den Job '{jobIdentifier}' fehlgeschlagen. {exception.Message}")
                         .Raise();
-                logEventDispatcher?.Signal(requestException);
+                logEventDispatcher?.Signal(errorEvent);
             }
 
             if (null != existingTask)
@@ -118,11 +118,11 @@ public class ESalesJobReportSender : IJobReportSender
         }
         catch (Exception exception)
         {
-            var createException =
+            var errorEvent =
                 Log.From(GetType()).As(LogLevel.Error).Concerning("Job Report")
                     .Stating($"Während der Erstellung des Fehlerberichtes '{newTask.Title}' sind Fehler aufgetreten. {exception.Message}")
                     .Raise();
-            logEventDispatcher?.Signal(createException);
+            logEventDispatcher?.Signal(errorEvent);
         }
     }
 
@@ -137,11 +137,11 @@ public class ESalesJobReportSender : IJobReportSender
         }
         catch (Exception exception)
         {
-            var updateException =
+            var errorEvent =
                 Log.From(GetType()).As(LogLevel.Error).Concerning("Job Report")
                     .Stating($"Während der Aktualisierung des Fehlerberichtes '{task.Title}' sind Fehler aufgetreten. {exception.Message}")
                     .Raise();
-            logEventDispatcher?.Signal(updateException);
+            logEventDispatcher?.Signal(errorEvent);
         }
     }
 
