@@ -25,10 +25,10 @@ internal class UpperCaseStringEnumConverter : StringEnumConverter
     /// <inheritdoc />
     public override object? ReadJson(JsonReader reader, Type objectType, object? existingValue, JsonSerializer serializer)
     {
-        Type? unboxedType;
+        Type? underlyingType;
         // For a nullable enum, a JSON null returns null; any other value continues with the
         // underlying enum type.
-        if ((unboxedType = Nullable.GetUnderlyingType(objectType)) != null && unboxedType.IsSubclassOf(typeof(Enum)))
+        if ((underlyingType = Nullable.GetUnderlyingType(objectType)) != null && underlyingType.IsSubclassOf(typeof(Enum)))
         {
             if (reader.Value == null)
                 return null;
@@ -38,14 +38,14 @@ internal class UpperCaseStringEnumConverter : StringEnumConverter
 
         if (objectType.IsSubclassOf(typeof(Enum)))
         {
-            var list = Activator.CreateInstance(typeof(List<>).MakeGenericType(objectType), Enum.GetValues(objectType)) as System.Collections.IList;
+            var enumOptions = Activator.CreateInstance(typeof(List<>).MakeGenericType(objectType), Enum.GetValues(objectType)) as System.Collections.IList;
             string? strValue = reader.Value?.ToString();
-            foreach (var item in list)
+            foreach (var item in enumOptions)
             {
-                string? eString = (item as Enum)?.GetStringValue() ?? item?.ToString();
+                string? optionText = (item as Enum)?.GetStringValue() ?? item?.ToString();
                 // The incoming text is not upper-cased, so it must already be upper case: "OPEN"
                 // matches, "open" does not. The first matching option wins.
-                if (eString?.ToUpper() == strValue) return item;
+                if (optionText?.ToUpper() == strValue) return item;
             }
             throw new JsonSerializationException("Cannot deserialize '" + strValue + "' as enum-option of type " + objectType.Name);
         }

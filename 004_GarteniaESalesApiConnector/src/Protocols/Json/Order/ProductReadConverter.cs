@@ -33,8 +33,8 @@ internal class ProductReadConverter : JsonConverter<Product>
         Wastetype? wastetypeResult = new();
         Bulkgood? bulkgoodResult = new();
 
-        bool isBulkgood = false;
-        bool isWastetype = false;
+        bool bulkgoodRuledOut = false;
+        bool wastetypeRuledOut = false;
 
         bool stop = false;
         while (!stop && reader.Read())
@@ -48,15 +48,13 @@ internal class ProductReadConverter : JsonConverter<Product>
 
                     if (!TypeHasJsonProperty(typeof(Bulkgood), propertyName ?? ""))
                     {
-                        // isBulkgood is set when Bulkgood lacks the property, so here it marks
-                        // Bulkgood as ruled out; isWastetype works the same way.
-                        isBulkgood = true;
+                        bulkgoodRuledOut = true;
                         bulkgoodResult = null;
                     }
 
                     if (!TypeHasJsonProperty(typeof(Wastetype), propertyName ?? ""))
                     {
-                        isWastetype = true;
+                        wastetypeRuledOut = true;
                         wastetypeResult = null;
                     }
 
@@ -79,7 +77,7 @@ internal class ProductReadConverter : JsonConverter<Product>
         }
 
         // Both are ruled out when the object mixes properties that neither type declares in full.
-        if (isBulkgood && isWastetype)
+        if (bulkgoodRuledOut && wastetypeRuledOut)
         {
             throw new JsonException("Cannot deserialize Json as either Bulkgood or Wastetype due to contradicting properties");
         }
@@ -101,20 +99,20 @@ internal class ProductReadConverter : JsonConverter<Product>
             if (value != null)
             {
                 var propertyType = propertyInfo.PropertyType;
-                Type? unboxedType;
+                Type? underlyingType;
                 // Nullable<T> is unwrapped so the value is converted to T.
-                if ((unboxedType = Nullable.GetUnderlyingType(propertyType)) != null)
+                if ((underlyingType = Nullable.GetUnderlyingType(propertyType)) != null)
                     propertyType = Nullable.GetUnderlyingType(propertyType) ?? Type.Missing.GetType();
 
                 if (propertyType.IsSubclassOf(typeof(Enum)))
                 {
-                    var list = Activator.CreateInstance(typeof(List<>).MakeGenericType(propertyType), Enum.GetValues(propertyType)) as System.Collections.IList;
-                    foreach (var item in list ?? Array.Empty<object>())
+                    var enumOptions = Activator.CreateInstance(typeof(List<>).MakeGenericType(propertyType), Enum.GetValues(propertyType)) as System.Collections.IList;
+                    foreach (var item in enumOptions ?? Array.Empty<object>())
                     {
-                        string? eString = (item as Enum)?.GetStringValue() ?? item?.ToString();
+                        string? optionText = (item as Enum)?.GetStringValue() ?? item?.ToString();
                         // Compares against lower-cased option text, so the input must be lower
                         // case. If nothing matches, the raw text stays and SetValue rejects it.
-                        if (eString?.ToLower() == value.ToString()) value = item;
+                        if (optionText?.ToLower() == value.ToString()) value = item;
                     }
                 }
                 else
