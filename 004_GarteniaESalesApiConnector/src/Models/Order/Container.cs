@@ -15,7 +15,7 @@ public class Container : Catalog.Container
     public override bool Equals(Catalog.Container? other)
     {
         // Equal when the notes match and either Id or ErpId matches.
-        return other as Models.Order.Container is Models.Order.Container container
+        return other is Container container
             && Note == container.Note
             && (
                 Id == container.Id ||

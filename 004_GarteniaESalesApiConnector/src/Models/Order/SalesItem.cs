@@ -146,8 +146,8 @@ public partial class SalesItem : IEquatable<SalesItem>, ICloneable<SalesItem>
     /// </summary>
     protected bool PositionsAreEqual(SalesItem other)
         => this.DeliveryAddress == other.DeliveryAddress &&
-            (OrderType)this.OrderType == (OrderType)other.OrderType &&
-            (Container)this.Container == (Container)other.Container &&
+            this.OrderType == other.OrderType &&
+            this.Container == other.Container &&
             this.Product == other.Product &&
             this.DeliveryDateTime == other.DeliveryDateTime;
     #endregion

@@ -100,7 +100,7 @@ internal class SelectedPropertyWriteConverter : JsonConverter
             // skipped only when the result is Ignore; otherwise they are written as null.
             if (null == propertyValue && (property.NullValueHandling ?? serializer.NullValueHandling) == NullValueHandling.Ignore) continue;
 
-            var propertyName = property.PropertyName ?? property.UnderlyingName ?? null;
+            var propertyName = property.PropertyName ?? property.UnderlyingName;
             if (null == propertyName) continue;
 
             writer.WritePropertyName(propertyName);

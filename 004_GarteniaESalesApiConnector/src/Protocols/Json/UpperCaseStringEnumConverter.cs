@@ -12,7 +12,7 @@ internal class UpperCaseStringEnumConverter : StringEnumConverter
     /// <inheritdoc />
     public override void WriteJson(JsonWriter writer, object? value, JsonSerializer serializer)
     {
-        if (value != null && value as Enum is Enum enumValue)
+        if (value is Enum enumValue)
         {
             // Prefers the GetStringValue text and falls back to the member name.
             string enumString = enumValue.GetStringValue() ?? (value.ToString() ?? "");
