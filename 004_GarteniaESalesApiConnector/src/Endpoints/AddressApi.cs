@@ -56,7 +56,7 @@ namespace Gartenia.ESales.ApiConnector.Endpoints
                 ? AddressType.Delivery
                 : AddressType.Billing;
             var requestString = $"addresses/{addressType.GetStringValue()}";
-            if (filterLimitOffsetString != default(string))
+            if (filterLimitOffsetString != null)
             {
                 requestString += $"?{filterLimitOffsetString}";
             }

@@ -218,8 +218,7 @@ public class CatalogApi: Endpoint
         try { 
             // A body that parses to nothing, such as an empty string, yields null rather than an
             // exception.
-            var result = JsonConvert.DeserializeObject<ItemResponse<TItem>>(responseContent, JsonSerializationBehavior.ExcludeAllNullValues);
-            return result;
+            return JsonConvert.DeserializeObject<ItemResponse<TItem>>(responseContent, JsonSerializationBehavior.ExcludeAllNullValues);
         }
         catch (JsonException ex)
         {
@@ -236,8 +235,7 @@ public class CatalogApi: Endpoint
         // obtain result and deserialize it
         var responseContent = await GetResponseContent(response);
         try { 
-            var result = JsonConvert.DeserializeObject<ItemCollectionResponse<TItem>>(responseContent, JsonSerializationBehavior.ExcludeAllNullValues);
-            return result;
+            return JsonConvert.DeserializeObject<ItemCollectionResponse<TItem>>(responseContent, JsonSerializationBehavior.ExcludeAllNullValues);
         }
         catch (JsonException ex)
         {
@@ -252,8 +250,7 @@ public class CatalogApi: Endpoint
         // obtain result and deserialize it
         var responseContent = await GetResponseContent(response);
         try { 
-            var result = JsonConvert.DeserializeObject<UnitCollectionResponse>(responseContent, JsonSerializationBehavior.ExcludeAllNullValues);
-            return result;
+            return JsonConvert.DeserializeObject<UnitCollectionResponse>(responseContent, JsonSerializationBehavior.ExcludeAllNullValues);
         }
         catch (JsonException ex)
         {
@@ -268,8 +265,7 @@ public class CatalogApi: Endpoint
         // obtain result and deserialize it
         var responseContent = await GetResponseContent(response);
         try { 
-            var result = JsonConvert.DeserializeObject<OrderTypeCollectionResponse>(responseContent, JsonSerializationBehavior.ExcludeAllNullValues);
-            return result;
+            return JsonConvert.DeserializeObject<OrderTypeCollectionResponse>(responseContent, JsonSerializationBehavior.ExcludeAllNullValues);
         }
         catch (JsonException ex)
         {

@@ -77,8 +77,7 @@ public abstract class Endpoint
         try
         {
             // A null or empty body yields the type's default rather than an error.
-            var result = JsonConvert.DeserializeObject<TResponse>(responseContent, JsonSerializationBehavior.ExcludeAllNullValues);
-            return result;
+            return JsonConvert.DeserializeObject<TResponse>(responseContent, JsonSerializationBehavior.ExcludeAllNullValues);
         }
         catch (JsonException ex)
         {
