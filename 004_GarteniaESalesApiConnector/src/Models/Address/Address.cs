@@ -81,7 +81,7 @@ namespace Gartenia.ESales.ApiConnector.Models.Address
             return false;
         }
         // Only Type is hashed: equal addresses may differ in Id or in ErpId.
-        public override int GetHashCode() => System.HashCode.Combine(Type);
+        public override int GetHashCode() => HashCode.Combine(Type);
 
         /// <summary>
         /// Not virtual. Called through an Address reference on a DeliveryAddress, it returns a

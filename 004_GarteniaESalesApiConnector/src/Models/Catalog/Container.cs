@@ -41,7 +41,7 @@ namespace Gartenia.ESales.ApiConnector.Models.Catalog
             return false;
         }
         // Only Note is hashed: equal containers may differ in Id or in ErpId.
-        public override int GetHashCode() => System.HashCode.Combine(Note);
+        public override int GetHashCode() => HashCode.Combine(Note);
 
         public Container() : base()
         {

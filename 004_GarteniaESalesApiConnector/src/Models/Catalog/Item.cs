@@ -48,7 +48,7 @@ namespace Gartenia.ESales.ApiConnector.Models.Catalog
                 && (Id == other.Id || ErpId == other.ErpId);
         }
         // Only Type is hashed: equal items may differ in Id or in ErpId.
-        public override int GetHashCode() => System.HashCode.Combine(Type);
+        public override int GetHashCode() => HashCode.Combine(Type);
 
         public Item()
         {

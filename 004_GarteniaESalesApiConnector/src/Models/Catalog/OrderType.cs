@@ -41,7 +41,7 @@ namespace Gartenia.ESales.ApiConnector.Models.Catalog
         }
         // Only Code is hashed: equal order types may differ in Id or ErpId, and Name and AvalId are
         // not compared.
-        public override int GetHashCode() => System.HashCode.Combine(Code);
+        public override int GetHashCode() => HashCode.Combine(Code);
         /// <summary>
         /// Copies all five properties.
         /// </summary>

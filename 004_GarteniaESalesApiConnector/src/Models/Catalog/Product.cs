@@ -46,7 +46,7 @@ namespace Gartenia.ESales.ApiConnector.Models.Catalog
             return false;
         }
         // Id and ErpId are left out: equal products may differ in one of them.
-        public override int GetHashCode() => System.HashCode.Combine(Amount, ConfirmedAmount, UnitString);
+        public override int GetHashCode() => HashCode.Combine(Amount, ConfirmedAmount, UnitString);
 
         /// <summary>
         /// Protected, so only subclasses can construct a Product.

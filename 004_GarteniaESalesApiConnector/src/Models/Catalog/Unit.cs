@@ -30,6 +30,6 @@ namespace Gartenia.ESales.ApiConnector.Models.Catalog
         /// AvalId and Description are ignored.
         /// </summary>
         public bool Equals(Unit other) => other is not null && Id == other.Id && Short == other.Short;
-        public override int GetHashCode() => System.HashCode.Combine(Id, Short);
+        public override int GetHashCode() => HashCode.Combine(Id, Short);
     }
 }

@@ -38,7 +38,7 @@ internal class LowerCaseStringEnumConverter : StringEnumConverter
         
         if (objectType.IsSubclassOf(typeof(Enum)))
         {
-            var listOfEnumOptions = (Activator.CreateInstance(typeof(System.Collections.Generic.List<>).MakeGenericType(objectType), Enum.GetValues(objectType)) as IList)!;
+            var listOfEnumOptions = (Activator.CreateInstance(typeof(List<>).MakeGenericType(objectType), Enum.GetValues(objectType)) as IList)!;
             var deserializeCandidateValue = reader.Value?.ToString();
 
             // Each option's text is lowercased but the incoming text is not, so uppercase input

@@ -3,7 +3,7 @@ using System.Diagnostics.CodeAnalysis;
 namespace Gartenia.ESales.ApiConnector.Protocols.LoggingApi;
 
 [ExcludeFromCodeCoverage]
-public class UnauthorizedLogRequestException : System.Exception
+public class UnauthorizedLogRequestException : Exception
 {
     public UnauthorizedLogRequestException() {}
 }
