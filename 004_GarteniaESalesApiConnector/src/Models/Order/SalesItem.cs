@@ -127,10 +127,10 @@ public partial class SalesItem : IEquatable<SalesItem>, ICloneable<SalesItem>
     {
         // Name is left out of the hash as well, keeping GetHashCode consistent with Equals: items
         // equal by Equals always produce the same hash.
-        int position = HashCode.Combine(DeliveryAddress, OrderType,
+        int positionsHash = HashCode.Combine(DeliveryAddress, OrderType,
             Container, Product, DeliveryDateTime);
 
-        return HashCode.Combine(Id, OrderId, Type, position);
+        return HashCode.Combine(Id, OrderId, Type, positionsHash);
     }
 
 
