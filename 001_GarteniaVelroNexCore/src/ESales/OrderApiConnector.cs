@@ -136,13 +136,13 @@ public class OrderApiConnector(GarteniaESalesApiConnector eSalesApiConnector)
 
         if (ProductPatchIsRequired(localOrder.Product!, remoteOrder.Product!))
         {
-            // Every product that is not a bulk good is sent as a waste type; the cast through
-            // object compiles for any type but fails at run time if the object is neither.
-            if (((Item)localOrder.Product!).Type != ItemType.Bulkgood)
+            // Every product that is not a bulk good is sent as a waste type; the cast fails at run
+            // time if the object is neither.
+            if (localOrder.Product!.Type != ItemType.Bulkgood)
             {
                 var wastetypePatchResponse = await this.eSalesApiConnector.Order.PatchProduct(
                     order: remoteOrder,
-                    (Wastetype)(object)localOrder.Product!
+                    (Wastetype)localOrder.Product!
                     );
                 HandleReponseMessages(wastetypePatchResponse);
             }
@@ -150,7 +150,7 @@ public class OrderApiConnector(GarteniaESalesApiConnector eSalesApiConnector)
             {
                 var bulkgoodPatchResponse = await this.eSalesApiConnector.Order.PatchProduct(
                     order: remoteOrder,
-                    (Bulkgood)(object)localOrder.Product!
+                    (Bulkgood)localOrder.Product!
                     );
                 HandleReponseMessages(bulkgoodPatchResponse);
             }                

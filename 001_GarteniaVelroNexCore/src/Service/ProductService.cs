@@ -379,12 +379,11 @@ namespace Gartenia.VelroNex.Core.Service
         {
             try
             {
-                Item updatedESalesProduct = await TaskBatchExecuter.RetryOnExceptionAsync<Bulkgood, RecoverableEndpointException>(5, () => productApiConnector.Update(product), TaskBatchExecuter.DefaultDelayPerAttempt);
+                Bulkgood updatedESalesProduct = await TaskBatchExecuter.RetryOnExceptionAsync<Bulkgood, RecoverableEndpointException>(5, () => productApiConnector.Update(product), TaskBatchExecuter.DefaultDelayPerAttempt);
 
                 // Stores what the portal returned, not the local input, so portal-side values end
-                // up in the ERP. The cast assumes that Update returns the same concrete type that
-                // was passed in.
-                materialRepository.Store((Bulkgood)updatedESalesProduct);
+                // up in the ERP.
+                materialRepository.Store(updatedESalesProduct);
                 LogEvent msg = Log.From(GetType()).As(LogLevel.Info)
                                     .Concerning("Stammdatenabgleich")
                                     .Stating("Das Material wurde im Portal aktualisiert.").With("Talvalix ID", product.ErpId).With("Portal ID", product.Id).Raise();
@@ -409,9 +408,9 @@ namespace Gartenia.VelroNex.Core.Service
         {
             try
             {
-                Item updatedESalesProduct = await TaskBatchExecuter.RetryOnExceptionAsync<Wastetype, RecoverableEndpointException>(5, () => productApiConnector.Update(product), TaskBatchExecuter.DefaultDelayPerAttempt);
+                Wastetype updatedESalesProduct = await TaskBatchExecuter.RetryOnExceptionAsync<Wastetype, RecoverableEndpointException>(5, () => productApiConnector.Update(product), TaskBatchExecuter.DefaultDelayPerAttempt);
                 
-                materialRepository.Store((Wastetype)updatedESalesProduct);
+                materialRepository.Store(updatedESalesProduct);
                 LogEvent msg = Log.From(GetType()).As(LogLevel.Info)
                                     .Concerning("Stammdatenabgleich")
                                     .Stating("Der Stoff wurde im Portal aktualisiert.").With("Talvalix ID", product.ErpId).With("Portal ID", product.Id).Raise();
