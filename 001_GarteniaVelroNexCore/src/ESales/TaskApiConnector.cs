@@ -2,7 +2,7 @@ using Gartenia.VelroNex.Core.ESales.Api;
 using Gartenia.ESales.ApiConnector;
 using Gartenia.ESales.ApiConnector.Endpoints;
 using Gartenia.ESales.ApiConnector.Models.Taskcenter;
-using Task = Gartenia.ESales.ApiConnector.Models.Taskcenter.Task;
+using TaskcenterTask = Gartenia.ESales.ApiConnector.Models.Taskcenter.Task;
 
 namespace Gartenia.VelroNex.Core.ESales;
 
@@ -12,7 +12,7 @@ public class TaskApiConnector(GarteniaESalesApiConnector eSalesApiConnector)
     /// <summary>
     /// The result may be null even though the response was checked.
     /// </summary>
-    public async Task<Task?> Create(Task task)
+    public async Task<TaskcenterTask?> Create(TaskcenterTask task)
     {
         var response = await this.eSalesApiConnector.Task.CreateTask(task);
         HandleReponseMessages(response);
@@ -20,7 +20,7 @@ public class TaskApiConnector(GarteniaESalesApiConnector eSalesApiConnector)
         return response.Result.Task;
     }
 
-    public async Task<Task?> Update(Task task)
+    public async Task<TaskcenterTask?> Update(TaskcenterTask task)
     {
         var response = await this.eSalesApiConnector.Task.PatchTask(task);
 
@@ -29,7 +29,7 @@ public class TaskApiConnector(GarteniaESalesApiConnector eSalesApiConnector)
         return response.Result.Task;
     }
 
-    public async Task<Task?> Get(string taskCode)
+    public async Task<TaskcenterTask?> Get(string taskCode)
     {
         // Unlike the other calls, this response is not checked for error messages, so a missing
         // task or an error response both come back as null instead of an exception.
