@@ -64,10 +64,10 @@ public class OrderService : IOrderService
                 continue;
             }
 
-            var logEvent2 = Log.From(GetType()).As(LogLevel.DEBUG).Concerning("Auftragsdatenabgleich")
+            var skipLogEvent = Log.From(GetType()).As(LogLevel.DEBUG).Concerning("Auftragsdatenabgleich")
                 .Stating("Der Auftrag wurde übersprungen, da er bereits eine Talvalix ID besitzt.")
                 .With("Portal ID", eSalesOrderStub.Id).With("Talvalix ID", eSalesOrderStub.ErpId).Raise();
-            logEventDispatcher?.Signal(logEvent2);
+            logEventDispatcher?.Signal(skipLogEvent);
             progressReporter?.Step();
         }
     }
@@ -466,11 +466,10 @@ public class OrderService : IOrderService
         {
             // Orders created from this side are marked with source "erp".
             order.Source = "erp";
-            var createdOrder =
+            createdESalesOrder =
                 await TaskBatchExecuter.RetryOnExceptionAsync<Order, RecoverableEndpointException>(5,
                     () => orderConnector.Create(order),
                     TaskBatchExecuter.DefaultDelayPerAttempt);
-            createdESalesOrder = createdOrder;
             // A created order without an ID cannot be linked back in the ERP, so it is treated as
             // a failure.
             if (createdESalesOrder?.Id == null)

@@ -41,7 +41,7 @@ namespace Gartenia.VelroNex.Core.Service
             progressReporter?.SetTotalSteps((uint)deliveryAddresses.Count);
             progressReporter?.Reset();
 
-            foreach (DeliveryAddress eSalesDeliveryAddress in deliveryAddresses)
+            foreach (DeliveryAddress deliveryAddress in deliveryAddresses)
             {
                 if (cancellationToken?.IsCancellationRequested == true)
                 {
@@ -50,20 +50,20 @@ namespace Gartenia.VelroNex.Core.Service
 
                 // A site without a portal Id has no counterpart in the portal yet, so its
                 // containers are skipped and only the progress step is taken.
-                if (eSalesDeliveryAddress.Id != null)
+                if (deliveryAddress.Id != null)
                 {
                     // Containers that carry a container ExtId but no resource ExtId are the ones
                     // assigned at this site and not yet sent as portal resources.
                     List<Container> talvalixAddressContainers = containerResourceRepository.GetAllMatching(
-                        $"ConOrt.LOrtId = {eSalesDeliveryAddress.ErpId} AND ResourceIds.ExtId IS NULL AND ContainerIds.ExtId IS NOT NULL");
+                        $"ConOrt.LOrtId = {deliveryAddress.ErpId} AND ResourceIds.ExtId IS NULL AND ContainerIds.ExtId IS NOT NULL");
 
                     if (talvalixAddressContainers.Count > 0)
                     {
                         var talvalixResourceContainerLogEvent = Log.From(GetType())
                             .As(LogLevel.Information)
                             .Concerning("Adressdatenabgleich")
-                            .Stating($"Es wurden {talvalixAddressContainers.Count} neue Behälter am Lieferort zur Adresse mit der Bezeichnung '{eSalesDeliveryAddress.Name}' zugewiesen")
-                            .With("Talvalix address ID", eSalesDeliveryAddress.ErpId)
+                            .Stating($"Es wurden {talvalixAddressContainers.Count} neue Behälter am Lieferort zur Adresse mit der Bezeichnung '{deliveryAddress.Name}' zugewiesen")
+                            .With("Talvalix address ID", deliveryAddress.ErpId)
                             .Raise();
 
                         logEventDispatcher?.Signal(talvalixResourceContainerLogEvent);

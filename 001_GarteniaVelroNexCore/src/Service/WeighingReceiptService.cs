@@ -9,8 +9,6 @@ using Gartenia.VelroNex.Core.ESales.Api;
 using Gartenia.ESales.ApiConnector.Endpoints;
 using Gartenia.ESales.ApiConnector.Models.DisposalVerification;
 
-using LogEvent = Gartenia.Util.Logging.LogEvent;
-
 namespace Gartenia.VelroNex.Core.Service
 {
     /// <summary>
