@@ -194,14 +194,14 @@ public class CustomerService : Api.ICustomerService
                                                                                           TaskBatchExecuter.DefaultDelayPerAttempt);
             talvalixRepository.Store(updatedESalesCustomer, transmissionExecutionDateTime);
 
-            var custumerUpdatedEvent = Log.From(GetType())
+            var customerUpdatedEvent = Log.From(GetType())
                                           .As(LogLevel.Information)
                                           .Concerning("Kundendatenabgleich")
                                           .Stating($"Der Kunde mit der Kundennummer '{customer.ErpId}' wurde im Portal aktualisiert.")
                                           .With("Talvalix ID", customer.ErpId)
                                           .With("Portal ID", customer.Id)
                                           .Raise();
-            logEventDispatcher?.Signal(custumerUpdatedEvent);
+            logEventDispatcher?.Signal(customerUpdatedEvent);
         }
         catch (Exception e)
         {

@@ -72,8 +72,8 @@ namespace Gartenia.VelroNex.Core.Service
 			progressReporter?.SetTotalSteps((uint)addresses.Count);
 			progressReporter?.Reset();
 
-			var initateMessage = Log.From(GetType()).As(LogLevel.INFO).Concerning("Adressdatenabgleich").Stating($"Es wurden {addresses.Count} Lieferorte geladen, die an das Portal zu übertragen sind.").Raise();
-			this.logEventDispatcher?.Signal(initateMessage);
+			var initiateMessage = Log.From(GetType()).As(LogLevel.INFO).Concerning("Adressdatenabgleich").Stating($"Es wurden {addresses.Count} Lieferorte geladen, die an das Portal zu übertragen sind.").Raise();
+			this.logEventDispatcher?.Signal(initiateMessage);
 
 			foreach (DeliveryAddress address in addresses)
 			{
@@ -121,8 +121,8 @@ namespace Gartenia.VelroNex.Core.Service
 			progressReporter?.SetTotalSteps((uint)addresses.Count);
 			progressReporter?.Reset();
 
-			var initateMessage = Log.From(GetType()).As(LogLevel.INFO).Concerning("Adressdatenabgleich").Stating($"Es wurden {addresses.Count} Lieferorte vom Portal abgerufen, die in Talvalix zu importieren sind.").Raise();
-			this.logEventDispatcher?.Signal(initateMessage);
+			var initiateMessage = Log.From(GetType()).As(LogLevel.INFO).Concerning("Adressdatenabgleich").Stating($"Es wurden {addresses.Count} Lieferorte vom Portal abgerufen, die in Talvalix zu importieren sind.").Raise();
+			this.logEventDispatcher?.Signal(initiateMessage);
 
 			foreach (DeliveryAddress address in addresses)
 			{

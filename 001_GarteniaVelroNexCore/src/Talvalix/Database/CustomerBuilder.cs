@@ -22,7 +22,7 @@ public class CustomerBuilder : ResultBuilder<Customer>, IResultBuilder<Customer>
     }
 
     /// <summary>
-    /// A custom field list must still include every column read in Build and BuildAdress.
+    /// A custom field list must still include every column read in Build and BuildAddress.
     /// </summary>
     public CustomerBuilder(List<string> fields)
     {
@@ -43,14 +43,14 @@ public class CustomerBuilder : ResultBuilder<Customer>, IResultBuilder<Customer>
             ErpId = GetString(reader, "Kunde.KndNr"),
             IsActive = GetString(reader, "Kunde.PortalJN") == "J",
             IsReadOnly = GetString(reader, "Kunde.AuStopJN") == "J",
-            Address = BuildAdress(reader)
+            Address = BuildAddress(reader)
         };
     }
 
     /// <summary>
     /// Missing text fields become empty strings. Phone, email, contact and coordinates stay null.
     /// </summary>
-    private Address BuildAdress(IDataReader reader)
+    private Address BuildAddress(IDataReader reader)
     {
         float? rawLongitude = GetFloat(reader, "Adresse.LonDec");
         // The float is widened to double. This keeps float precision, so the stored coordinate

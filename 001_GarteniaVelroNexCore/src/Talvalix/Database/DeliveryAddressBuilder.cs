@@ -83,7 +83,7 @@ public class DeliveryAddressBuilder : ResultBuilder<DeliveryAddress>, IResultBui
             StoringPositionType = GetString(reader, "LOrt.StellplatzJN") == "J" // -> StellplatzJN
                 ? DeliveryAddressType.CONTAINER_WITH_PARKING_POSITION
                 : DeliveryAddressType.CURB_SIDE_CONTAINER,
-            AccessWidthCm = GetAccessWIdth(reader), // -> MaxBreite
+            AccessWidthCm = GetAccessWidth(reader), // -> MaxBreite
             AccessHeightCm = GetAccessHeight(reader), // -> MaxHoehe
             Description = GetString(reader, "LOrt.InfoText") // -> InfoText
         };
@@ -97,7 +97,7 @@ public class DeliveryAddressBuilder : ResultBuilder<DeliveryAddress>, IResultBui
         return height <= 0 ? null : height; // ESales API: >= 0
     }
 
-    private double? GetAccessWIdth(IDataReader reader)
+    private double? GetAccessWidth(IDataReader reader)
     {
         var width = GetDouble(reader, "LOrt.MaxBreite");
         // Zero, negative and missing widths all become null, just like the height.

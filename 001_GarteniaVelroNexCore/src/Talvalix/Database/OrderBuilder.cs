@@ -190,12 +190,12 @@ public class OrderBuilder : ResultBuilder<Order>, IResultBuilder<Order>
         var deliveryDate = GetDate(reader, "ConVg.LiefDatum");
         var deliveryTo = GetTime(reader, "ConVg.LiefZeitB");
         // Same end-of-day default as the desired time, applied to the confirmed date.
-        DateTime? deliveryDateTimeLOcal = deliveryDate?.ToDateTime(deliveryTo ??
+        DateTime? deliveryDateTimeLocal = deliveryDate?.ToDateTime(deliveryTo ??
                                                                    TimeOnly.Parse("23:59:59"));
 
-        return deliveryDateTimeLOcal == null
+        return deliveryDateTimeLocal == null
             ? null
-            : TimeZoneInfo.ConvertTimeToUtc(deliveryDateTimeLOcal ?? DateTime.UtcNow, TimeZoneInfo.Local);
+            : TimeZoneInfo.ConvertTimeToUtc(deliveryDateTimeLocal ?? DateTime.UtcNow, TimeZoneInfo.Local);
     }
 
     /// <summary>
