@@ -23,8 +23,8 @@ public class ConfigFileHelper
 
     public static string GetAppSettingsFilePath()
     {
-        var calingAssembly = Assembly.GetCallingAssembly();
-        var assemblyFolder = new FileInfo(calingAssembly.Location).Directory;
+        var callingAssembly = Assembly.GetCallingAssembly();
+        var assemblyFolder = new FileInfo(callingAssembly.Location).Directory;
         var settingsFilePath = Path.Combine(assemblyFolder.FullName, SETTINGS_FOLDER_NAME, APP_SETTINGS_FILE_NAME);
         return settingsFilePath;
     }
@@ -33,8 +33,8 @@ public class ConfigFileHelper
     [ExcludeFromCodeCoverage]
     public static string GetServiceSettingsFilePath()
     {
-        var calingAssembly = Assembly.GetCallingAssembly();
-        var assemblyFolder = new FileInfo(calingAssembly.Location).Directory;
+        var callingAssembly = Assembly.GetCallingAssembly();
+        var assemblyFolder = new FileInfo(callingAssembly.Location).Directory;
         var settingsFilePath = Path.Combine(assemblyFolder.FullName, SETTINGS_FOLDER_NAME, SVC_SETTINGS_FILE_NAME);
         return settingsFilePath;
     }
@@ -44,11 +44,11 @@ public class ConfigFileHelper
         ExtractSettingsFile(APP_SETTINGS_FILE_NAME, targetPath);
     }
 
-    private static void ExtractSettingsFile(string ressourceFileName, string targetPath)
+    private static void ExtractSettingsFile(string resourceFileName, string targetPath)
     {
         var assembly = Assembly.GetCallingAssembly();
         var fullResourceName = assembly.GetManifestResourceNames()
-                                        .Where(name => name.Contains($"Config.{ressourceFileName}"))
+                                        .Where(name => name.Contains($"Config.{resourceFileName}"))
                                         .Single();
 
         using (var stream = assembly.GetManifestResourceStream(fullResourceName))

@@ -24,9 +24,9 @@ public class ConnectionRequestHandler : IEnvelopeHandler
         // version has fewer than three parts.
         if (connectionRequest.ClientVersion.ToString(3) != (myAssemblyName.Version ?? new Version(0, 0, 0, 0)).ToString(3))
         {
-            var errorpackedData = messagePacker.Pack(new ConnectionResponse().AsFailure()
+            var errorPackedData = messagePacker.Pack(new ConnectionResponse().AsFailure()
                 .WithMessage("Client und Service Version stimmen nicht überein"));
-            var errorResponseEnvelope = Envelope.WithMessage<ConnectionResponse>(errorpackedData);
+            var errorResponseEnvelope = Envelope.WithMessage<ConnectionResponse>(errorPackedData);
             // On a mismatch the failure reply is sent and the session is then ended.
             return result.Containing(errorResponseEnvelope).IndicatingTermination();
         }
